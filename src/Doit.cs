@@ -1,0 +1,4 @@
+public interface Doit
+{ 
+	void doit();
+}

@@ -1,0 +1,4 @@
+public enum Otype
+{
+    Sword, Food, Shield, Money, Powerup, Misc
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Uiquality : MonoBehaviour {
+    /// <summary>
+    /// Empty GUI callback; it draws nothing.
+    /// </summary>
+    void OnGUI () {
+    }
+}
