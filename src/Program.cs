@@ -7,3 +7,15 @@ internal interface IMyInterface
 {
     void MyMethod();
 }
+
+namespace gamelink
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 0;
+            new TcpServer(port, true, "gamelink.log", false, null, null).run();
+        }
+    }
+}
