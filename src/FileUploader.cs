@@ -12,7 +12,7 @@ public class FileUploader
             World.Bigmsg("No log found");
             return;
         }
-        string url = string.Format("http://auth.logupload.example/api/FileUpload/upload");
+        string url = string.Format("http://{0}/api/FileUpload/upload", UnityEngine.PlayerPrefs.GetString("loghost", "auth.logupload.example"));
         await UploadFile(url, data);
     }
     private byte[] lastmb(byte[] xin)

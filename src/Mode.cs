@@ -533,7 +533,7 @@ public class Mode
                     start_continue();
                     // Random.Range with ints excludes the upper bound, so an advert shows about
                     // one game in four.
-                    if (Random.Range(1, 5) == 1)
+                    if (UnityEngine.Random.Range(1, 5) == 1)
                     {
                         World.show_advert();
                     }

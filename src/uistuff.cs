@@ -604,7 +604,7 @@ public class Uistuff : MonoBehaviour
     static System.Threading.Thread tsvr;
     public void server_thread()
     {
-        svr = new TcpServer(TcpServer.getport(), false);
+        svr = new TcpServer(TcpServer.getport(), false, "gamelink.log", false, null, null);
         svr.run();
     }
 
@@ -1074,7 +1074,7 @@ public class Uistuff : MonoBehaviour
     }
 
     System.Threading.Thread sendlogt;
-    private async void ui_sendlog()
+    public async void ui_sendlog()
     {
         World.Bigmsg("Sending {0}", World.getlogfile());
         FileUploader uploader = new FileUploader();

@@ -499,7 +499,7 @@ namespace gamelink
                     sData = null ;
                 sData = sReader.ReadLine();
                 } catch (IOException io) {
-                    if (io.Message.Contains("period of time")) {
+                    if (io.Message.Contains("period of time") || io.Message.Contains("timed out")) {
                         timedout = true;
                     } else {
                     log(String.Format("io Exception {0}", io.Message));

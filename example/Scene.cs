@@ -1,0 +1,159 @@
+// The game's scene, built on the engine stand-in as the engine would load it: the prefabs the scripts
+// instantiate, the maps they load, and the objects they find by name or tag or that Uistuff's fields
+// point at. The example and the tests build it with Scene.build().
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.InputSystem;
+using TMPro;
+using StarterAssets;
+using EPOOutline;
+using VisualDesignCafe.Rendering.Nature;
+
+public static class Scene
+{
+    /// <summary>
+    /// Registers the prefabs and maps, then makes the scene; its scripts start at the next frame.
+    /// </summary>
+    public static void build()
+    {
+        player();
+        item("Chest", 1, typeof(Chest), typeof(Animator));
+        item("Grenade", 0.3f, typeof(Grenade)).GetComponent<SphereCollider>().isTrigger = true;
+        prefab("Blood1", typeof(ParticleSystem));
+        GameObject slot = prefab("topleft", typeof(ButtonDrag), typeof(Image));
+        make("txt", slot, typeof(TextMeshProUGUI));
+        make("txt2", slot, typeof(TextMeshProUGUI));
+        foreach (string map in new[] { "Lobby", "Map1", "Map2", "Map3" })
+            Engine.RegisterScene(map, () => load_map(map));
+
+        // World first: its Start makes the local player before Uistuff's Start calls World.setip.
+        make("World", null, typeof(World), typeof(Network));
+        GameObject cam = make("Main Camera", null, typeof(Camera), typeof(NatureRendererCameraSettings));
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(0, 2, -5);
+        GameObject carry = make("CanvasTarget", null, typeof(Carrying2d));
+        carry.GetComponent<Carrying2d>().canvas = carry;
+        make("InterstitialAdsButton", null, typeof(Button), typeof(InterstitialAdsButton));
+        GameObject joy = make("UI_Canvas_StarterAssetsInputs_Joysticks", null, typeof(UICanvasControllerInput));
+
+        GameObject canvas = make("Canvas", null);
+        Uistuff ui = canvas.AddComponent<Uistuff>();
+        ui.joystick_look = make("JoystickLook", joy);
+        ui.joystick_attack = make("JoystickAttack", joy);
+        ui.maincamera = cam;
+        ui.mainmenu = make("MainMenu", canvas);
+        make("b_quitkill", ui.mainmenu, typeof(TextMeshProUGUI));
+        make("b_touch", ui.mainmenu, typeof(Button));
+        ui.playmenu = make("PlayMenu", canvas);
+        ui.saymenu = make("SayMenu", canvas);
+        ui.optionsmenu = make("OptionsMenu", canvas);
+        ui.tdropdown = make("Quality", ui.optionsmenu, typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+        ui.slider = make("Volume", ui.optionsmenu, typeof(Slider)).GetComponent<Slider>();
+        ui.namepanel = make("NamePanel", canvas);
+        ui.tinput = make("tinput", ui.namepanel, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        ui.teampanel = make("TeamPanel", canvas);
+        ui.teamid = make("teamid", ui.teampanel, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        ui.serverpanel = make("ServerPanel", canvas);
+        ui.server_ip = make("server_ip", ui.serverpanel, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        ui.startmenu = make("StartMenu", canvas);
+        ui.votepanel = make("VotePanel", canvas);
+        for (int i = 1; i <= 3; i++)
+            make("num." + i, ui.votepanel, typeof(TextMeshProUGUI));
+        ui.continuepanel = make("ContinuePanel", canvas);
+        ui.scorepanel = make("ScorePanel", canvas);
+        make("Scores", ui.scorepanel, typeof(TextMeshProUGUI));
+        ui.msgs = make("Msgs", canvas);
+        make("Messages", ui.msgs, typeof(TextMeshProUGUI));
+        ui.bigmsg = make("Bigmsg", canvas);
+        make("Big message", ui.bigmsg, typeof(TextMeshProUGUI));
+        make("NoticeMsg", make("Notices", canvas, typeof(Image)), typeof(TextMeshProUGUI));
+        make("Killmsgtxt", make("Killmsg", canvas), typeof(TextMeshProUGUI));
+        make("Esc", canvas, typeof(Button));
+    }
+
+    /// <summary>
+    /// A new object under parent (none: the scene's root) with those components.
+    /// </summary>
+    static GameObject make(string name, GameObject parent, params Type[] components)
+    {
+        GameObject g = new GameObject(name);
+        if (parent)
+            g.transform.SetParent(parent.transform, false);
+        foreach (Type t in components)
+            g.AddComponent(t);
+        return g;
+    }
+
+    /// <summary>
+    /// Resources.Load("Prefabs/name"): registered before its components are added, so none wakes.
+    /// </summary>
+    static GameObject prefab(string name, params Type[] components)
+    {
+        GameObject g = new GameObject(name);
+        Engine.Register("Prefabs/" + name, g);
+        foreach (Type t in components)
+            g.AddComponent(t);
+        return g;
+    }
+
+    /// <summary>
+    /// A floating item (World.Floatit): a Rigidbody, Floating, and a collider on layer 8 that the
+    /// player's ray (FirstPersonController.touchmask) and triggers meet, outlined when aimed at.
+    /// </summary>
+    static GameObject item(string name, float radius, params Type[] components)
+    {
+        GameObject g = prefab(name, components.Concat(new[] { typeof(Rigidbody), typeof(Floating), typeof(Outlinable), typeof(SphereCollider) }).ToArray());
+        g.layer = 8;
+        g.GetComponent<SphereCollider>().radius = radius;
+        return g;
+    }
+
+    /// <summary>
+    /// Prefabs/Player, also the default skin: the components and children that FirstPersonController
+    /// and Aplayer look up.
+    /// </summary>
+    static void player()
+    {
+        GameObject p = prefab("Player", typeof(CharacterController), typeof(PlayerInput), typeof(StarterAssetsInputs),
+            typeof(AudioSource), typeof(Sounds), typeof(Animator), typeof(FirstPersonController));
+        p.GetComponent<PlayerInput>().currentControlScheme = "KeyboardMouse";
+        p.GetComponent<Sounds>().clips = Enumerable.Range(0, (int)Clips.None).Select(i => new AudioClip()).ToList();
+        FirstPersonController fp = p.GetComponent<FirstPersonController>();
+        fp.healthbar = make("HealthBar", p, typeof(HealthBar), typeof(Slider)).GetComponent<HealthBar>();
+        fp.healthbar.slider = fp.healthbar.GetComponent<Slider>();
+        fp.playername = make("Player name", p, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        make("PlayerCameraRoot", p).transform.localPosition = new Vector3(0, 1.4f, 0);
+        make("ulookat", p).transform.localPosition = new Vector3(0, 1.15f, 0);
+        make("groundball", p);
+        make("Tip", p);
+        foreach (string t in new[] { "Trigger", "Trigger2" })
+        {
+            GameObject trig = make(t, p, typeof(Mytrigger), typeof(SphereCollider));
+            trig.GetComponent<SphereCollider>().isTrigger = true;
+        }
+        // The body others hit: a player's collider on layer 3 with its outline and skin.
+        GameObject capsule = make("Capsule", p, typeof(SphereCollider), typeof(Outlinable), typeof(SkinnedMeshRenderer));
+        capsule.layer = 3;
+        capsule.GetComponent<SphereCollider>().center = new Vector3(0, 1, 0);
+        make("JetFlame", capsule).SetActive(false);
+        GameObject spine = make("puxxerig:Spine1", make("thebody", p));
+        make("puxxerig:RightHand", spine);
+        make("puxxerig:LeftHand", spine);
+        make("HeadAim", spine);
+    }
+
+    /// <summary>
+    /// A map as SceneManager loads it: it replaces the map before, and has the StartPoint World finds.
+    /// </summary>
+    static void load_map(string name)
+    {
+        GameObject old = GameObject.FindGameObjectWithTag("Map");
+        if (old)
+            UnityEngine.Object.Destroy(old);
+        GameObject map = make(name, null);
+        map.tag = "Map";
+        make("StartPoint", map);
+    }
+}
