@@ -30,7 +30,7 @@ public static class Program
 
     public static void Main(string[] args)
     {
-        int frames = -1;
+        int frames = int.MaxValue;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames")
@@ -52,9 +52,11 @@ public static class Program
         }) { IsBackground = true }.Start();
 
         var clock = Stopwatch.StartNew();
-        for (int n = 1; n != frames + 1 && !Application.isQuitting; n++)
+        for (int n = 1; n <= frames; n++)
         {
             guard(() => Engine.Frame());
+            if (Application.isQuitting)
+                break;
             while (main.work.TryDequeue(out Action a))
                 guard(a);
             Thread.Sleep(Math.Max(0, n * 20 - (int)clock.ElapsedMilliseconds));

@@ -21,6 +21,7 @@ public static class Scene
         player();
         item("Chest", 1, typeof(Chest), typeof(Animator));
         item("Grenade", 0.3f, typeof(Grenade)).GetComponent<SphereCollider>().isTrigger = true;
+        item("Ball", 0.5f);
         prefab("Blood1", typeof(ParticleSystem));
         GameObject slot = prefab("topleft", typeof(ButtonDrag), typeof(Image));
         make("txt", slot, typeof(TextMeshProUGUI));
@@ -155,5 +156,29 @@ public static class Scene
         GameObject map = make(name, null);
         map.tag = "Map";
         make("StartPoint", map);
+        // What players work in a map: a gold chest, a door, a switch moving a gate, and a code pad (code 2: its
+        // second button alone) whose Doballs drops a ball that rolls into the BallTrigger.
+        at(make("GoldChest", map, typeof(Chest), typeof(Animator), typeof(Outlinable)), 10, 10).GetComponent<Chest>().isgold = true;
+        at(make("Door", map, typeof(Door), typeof(Animator)), -10, 10);
+        GameObject gate = at(make("Gate", map, typeof(Mover)), 12, -10);
+        gate.GetComponent<Mover>().relmove = new Vector3(0, 3, 0);
+        at(make("Switch", map, typeof(Switch), typeof(Animator)), 10, -10).GetComponent<Switch>().gomover = gate;
+        CodePad pad = at(make("CodePad", map, typeof(CodePad)), -10, -10).GetComponent<CodePad>();
+        pad.code = 2;
+        pad.doitobject = at(make("Balls", map, typeof(Doballs)), 20, 0);
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject b = make("Button", pad.gameObject, typeof(PushButton));
+            b.transform.localPosition = new Vector3(0.5f + 0.75f * i, 0, -0.75f);
+            b.GetComponent<PushButton>().doitobject = pad.gameObject;
+            make("Top", b);
+        }
+        at(make("BallTrigger", map, typeof(BallTrigger), typeof(SphereCollider)), 20, 10).GetComponent<SphereCollider>().isTrigger = true;
+    }
+
+    static GameObject at(GameObject g, float x, float z)
+    {
+        g.transform.position = new Vector3(x, 0, z);
+        return g;
     }
 }

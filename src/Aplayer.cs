@@ -351,12 +351,12 @@ public class Aplayer
 
   public void setmisc(Mymisc m)
   {
-    // Handles commands from other clients. Activation arrives by name only, so the remote side has
-    // no Anitem (null).
+    // Handles commands from other clients. Activation arrives by name only, so the remote side gets
+    // an Anitem of that name without an object, which shieldsize needs when we hit him.
     if (m.thing == "freeze")
       script.setfreeze(true);
     else if (m.thing == "activate")
-      activate_local(Item.find(m.p1),null);
+      activate_local(Item.find(m.p1),new Anitem(Item.find(m.p1),null,"",false,false));
     else if (m.thing == "unactivate")
       unactivate_local();
     else if (m.thing == "unfreeze")

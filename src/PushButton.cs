@@ -37,11 +37,11 @@ public class PushButton : MonoBehaviour {
             ison = !setstate;
         }
         ison = !ison;
-        if (doitscript != null) {
-            doitscript.doit();
-        }
         if (top != null) {
             top.SetActive(ison);
+        }
+        if (doitscript != null) {
+            doitscript.doit();
         }
         return ison;
     }

@@ -820,6 +820,8 @@ public class World : MonoBehaviour {
 
     public static void set_join_server( bool b )
     {
+        // Lines queued in the menu, before any game, would reach the first one with pid 0.
+        if( b && !can_join_server ) net.send_clear();
         can_join_server = b;
     }
 
@@ -870,6 +872,8 @@ public class World : MonoBehaviour {
         floats_clear();
         me.new_level();
         net.doclose( "game_restart" );
+        // Lines queued for the old game (or before any) would reach the new one with a stale pid.
+        net.send_clear();
         net.lobby_reset();
         net.doreset();
     }
@@ -1339,9 +1343,6 @@ public class World : MonoBehaviour {
 
 }
 
-// Named in this file's usings; nothing is called from them.
+// Named in this file's usings; nothing is called from it.
 namespace ExtensionMethods {
-}
-
-namespace SkyTraptors {
 }

@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using gamelink;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static GameFixture;
+
+// Issue 4: the client's link to the server and the handlers of the lines the server sends.
+public class NetworkTests
+{
+    static NewPlayer bob(float health = 1)
+    {
+        return new NewPlayer("bob", "player", "Player", 2, "u2", Vector3.zero, false, false, health, 2000, false, 0, 0, 0);
+    }
+
+    // Me with pid 1, and bob (pid 2) as his sendnew made him; the lines sent so far are read.
+    static Aplayer with_bob()
+    {
+        Fresh();
+        Recv("pid 1", "sendnew " + bob().ToJson());
+        Sent();
+        return World.playerlist.Single(p => p.uid == "u2");
+    }
+
+    // A text of the Canvas (shown or not).
+    static string text(string name)
+    {
+        return GameObject.Find("Canvas").GetComponentsInChildren<TMP_Text>(true).Single(t => t.gameObject.name == name).text;
+    }
+
+    [Fact]
+    public void JoinsTheRealServerGetsItsPidAndTheOthersGetItsSendnew()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        new Thread(new TcpServer(port, true, Path.GetTempFileName(), false, null, null).run) { IsBackground = true }.Start();
+        Fresh();
+        // The port a client built for this server connects to.
+        typeof(Network).GetField("Port", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, port);
+        using (TcpClient other = new TcpClient()) {
+            for (int i = 0; !other.Connected; i++) {
+                try { other.Connect(IPAddress.Loopback, port); }
+                catch (SocketException) when (i < 100) { Thread.Sleep(50); }
+            }
+            other.ReceiveTimeout = 10000;
+            StreamReader r = new StreamReader(other.GetStream());
+            StreamWriter w = new StreamWriter(other.GetStream()) { AutoFlush = true, NewLine = "\n" };
+            w.WriteLine("player bob");
+            Assert.Equal("pid 1", r.ReadLine());
+
+            // The menu's "connect to server" with a name and the server's address.
+            Uistuff ui = UnityEngine.Object.FindObjectOfType<Uistuff>();
+            ui.tinput.text = "alice";
+            ui.server_ip.text = "127.0.0.1";
+            ui.ui_server_connect();
+            Assert.True(Until(() => World.get_pid() == 2));
+            Frames(2);
+
+            Assert.Equal("lid 1", r.ReadLine());
+            // The first line relayed from it: nothing it queued before it had joined.
+            w.WriteLine("echo");
+            string line = r.ReadLine();
+            Assert.StartsWith("sendnew ", line);
+            NewPlayer n = NewPlayer.FromJson(line.Substring(8));
+            Assert.Equal(("alice", 2, World.get_me().uid), (n.username, n.pid, n.uid));
+            World.net_close("test");
+        }
+    }
+
+    [Fact]
+    public void SendnewAddsOrAppliesAPlayerAndSendleaveRemovesIt()
+    {
+        Fresh();
+        Recv("pid 1");
+        Sent();
+        Recv("sendnew " + bob().ToJson());
+        Aplayer p = World.playerlist.Single(x => x.uid == "u2");
+        Assert.True(p.isplayer2);
+        Assert.Equal(2, p.pid);
+        // The newcomer learns of us.
+        NewPlayer mine = NewPlayer.FromJson(Sent().Substring(8));
+        Assert.Equal((1, World.get_me().uid), (mine.pid, mine.uid));
+
+        Recv("sendnew " + bob(0.5f).ToJson());
+        Assert.Equal(2, World.playerlist.Count);
+        Assert.Equal(0.5f, p.get_health());
+        // Our own sendnew, echoed back, is no newcomer.
+        Recv("sendnew " + mine.ToJson());
+        Assert.Equal(2, World.playerlist.Count);
+        Assert.Equal("", Sent());
+
+        Recv("sendleave " + bob().ToJson());
+        Frames(1);
+        Assert.Equal(new[] { World.get_me() }, World.playerlist);
+        Assert.False(p.go);
+    }
+
+    [Fact]
+    public void MovesMasksAndKeepalivesReachTheirPlayerAndAnUnknownOneMakesUsAskWho()
+    {
+        Aplayer p = with_bob();
+        Recv("sendmv " + new Mymove(new Vector3(3, 0, 0), Vector3.zero, Vector2.zero, 2, "u2").ToJson(),
+            "sendin " + new Mymask { mask = 16, pid = 2, uid = "u2" }.ToJson());
+        Frames(12);
+        Assert.True(p.get_pos().x > 2.5f);
+        Assert.True(p.blocking);
+        p.alive = 0;
+        Recv("sendkeep " + new Keepalive(1, 2, "u2").ToJson());
+        Assert.Equal(Time.time, p.alive);
+        Assert.DoesNotContain("sendwho", Sent());
+
+        string stranger = "sendkeep " + new Keepalive(1, 7, "u7").ToJson();
+        Recv(stranger);
+        Assert.Contains("sendwho \n", Sent());
+        Recv("sendmv " + new Mymove(Vector3.zero, Vector3.zero, Vector2.zero, 7, "u7").ToJson(), "sendin " + new Mymask { pid = 7, uid = "u7" }.ToJson());
+        Assert.DoesNotContain("sendwho", Sent());
+        Frames(260);
+        Sent();
+        Recv(stranger);
+        Assert.Contains("sendwho \n", Sent());
+    }
+
+    [Fact]
+    public void ChatShowsVotesAddUpAndANewerVersionWarns()
+    {
+        Fresh();
+        Recv("sendmsg bob: hello all", "sendvote " + new Vote(1, 0, 2).ToJson(), "sendvote " + new Vote(1, 1, 0).ToJson());
+        Assert.Contains("bob: hello all", text("Messages"));
+        Assert.Equal(new[] { "2", "1", "2" }, new[] { text("num.1"), text("num.2"), text("num.3") });
+        Recv("sendversion " + World.get_version());
+        string before = text("Messages");
+        Recv("sendversion " + (World.get_version() + 2));
+        Assert.NotEqual(before, text("Messages"));
+        Assert.Contains((World.get_version() + 2).ToString(), text("Messages"));
+    }
+
+    [Fact]
+    public void ALineSplitOverPacketsIsHandledOnceWholeAndABadLineDoesNotStopTheNext()
+    {
+        Fresh();
+        Feed("sendmsg hel");
+        Feed("lo there\r\nsendmsg sec");
+        Feed("ond\r\n");
+        string msgs = text("Messages");
+        Assert.Single(msgs.Split('\n'), l => l.Contains("hello there"));
+        Assert.Contains("second", msgs);
+        Assert.DoesNotContain("hel\n", msgs);
+
+        Sent();
+        Recv("sendnew {bad", "sendmsg third");
+        Assert.Contains("net: data packet ({bad)", World.log_get());
+        Assert.Contains("third", text("Messages"));
+        Assert.StartsWith("crash net:", Sent());
+    }
+
+    [Fact]
+    public void LogGoesToTheFileLogGetReadsRotateStartsAnewAndACrashGoesToTheServer()
+    {
+        Fresh();
+        World.Log("marker {0}", 42);
+        Assert.Contains("marker 42", World.log_get());
+        World.Log_rotate();
+        Assert.DoesNotContain("marker 42", World.log_get());
+        World.Log("after");
+        Assert.Contains("after", World.log_get());
+        Assert.Contains("marker 42", string.Concat(Directory.GetFiles(Path.GetDirectoryName(World.getlogfile())).Select(File.ReadAllText)));
+
+        Sent();
+        World.crash_log("where:", "boom", "at one\nat two");
+        Assert.Equal("crash where: boom\\nat one\\nat two\n", Sent());
+    }
+}
