@@ -23,6 +23,9 @@ public static class Scene
         item("Grenade", 0.3f, typeof(Grenade)).GetComponent<SphereCollider>().isTrigger = true;
         item("Ball", 0.5f);
         prefab("Blood1", typeof(ParticleSystem));
+        // The skins that World.apply_skins puts on a player (next_char's, and the ghost's after a respawn).
+        foreach (string skin in new[] { "Player_b", "Player_c", "19_zombie_man" })
+            make("Body", prefab(skin), typeof(SkinnedMeshRenderer));
         GameObject slot = prefab("topleft", typeof(ButtonDrag), typeof(Image));
         make("txt", slot, typeof(TextMeshProUGUI));
         make("txt2", slot, typeof(TextMeshProUGUI));
@@ -63,6 +66,9 @@ public static class Scene
         for (int i = 1; i <= 3; i++)
             make("num." + i, ui.votepanel, typeof(TextMeshProUGUI));
         ui.continuepanel = make("ContinuePanel", canvas);
+        // Its label is set while the panel is hidden, so it shows only when the game ends.
+        ui.continuepanel.SetActive(false);
+        make("Continue", ui.continuepanel, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = "Continue to the next game?";
         ui.scorepanel = make("ScorePanel", canvas);
         make("Scores", ui.scorepanel, typeof(TextMeshProUGUI));
         ui.msgs = make("Msgs", canvas);

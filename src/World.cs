@@ -1058,10 +1058,17 @@ public class World : MonoBehaviour {
         return loading != null && !loading.isDone;
     }
 
+    /// <summary>
+    /// reset() clears isrob too: when Play starts, the robber that Countdown named stays named.
+    /// </summary>
     public static void players_reset()
     {
         foreach( Aplayer p in my_players() )
+        {
+            bool rob = p.isrob && Mode.game_islive();
             p.reset();
+            p.isrob = rob;
+        }
     }
 
     public static void player_release()
@@ -1153,26 +1160,34 @@ public class World : MonoBehaviour {
         }
     }
 
+    /// <summary>
+    /// One who went down and got up again is a ghost, out of the game (the robber gets up at once).
+    /// </summary>
+    static bool is_alive( Aplayer p )
+    {
+        return p.get_health() > 0 && !p.isghost;
+    }
+
     public static string choose_rob()
     {
-        List<Aplayer> live = playerlist.Where( p => p.get_health() > 0 ).ToList();
+        List<Aplayer> live = playerlist.Where( is_alive ).ToList();
         if( live.Count == 0 ) return "";
         return live[Random.Range( 0, live.Count )].uid;
     }
 
     public static bool rob_died()
     {
-        return playerlist.Any( p => p.isrob && p.get_health() <= 0 );
+        return playerlist.Any( p => p.isrob && !is_alive( p ) );
     }
 
     public static bool everyone_stuck()
     {
-        return playerlist.All( p => p.isrob || p.get_health() <= 0 );
+        return playerlist.All( p => p.isrob || !is_alive( p ) );
     }
 
     public static int nalive()
     {
-        return playerlist.Count( p => p.get_health() > 0 );
+        return playerlist.Count( is_alive );
     }
 
     public static int nreal()

@@ -57,7 +57,9 @@ namespace UnityEngine
         {
             if (selfActive == value) return;
             selfActive = value;
-            if (value) Engine.AwakeTree(this);
+            if (!value) return;
+            Engine.AwakeTree(this);
+            foreach (var t in GetComponentsInChildren<TMPro.TMP_Text>()) t.Shown();
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

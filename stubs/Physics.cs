@@ -125,7 +125,8 @@ namespace UnityEngine
             {
                 var m = origin - c.Center;
                 float b = Vector3.Dot(m, d), cc = m.sqrMagnitude - c.Radius * c.Radius, disc = b * b - cc;
-                if (cc > 0 && b > 0 || disc < 0) continue;
+                // As the engine's: a collider that holds the origin is not met (a player's ray starts in its own body).
+                if (cc <= 0 || b > 0 || disc < 0) continue;
                 float t = System.MathF.Max(0, -b - System.MathF.Sqrt(disc));
                 if (t > maxDistance || found && t >= hitInfo.distance) continue;
                 var p = origin + d * t;

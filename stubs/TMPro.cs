@@ -1,4 +1,4 @@
-// A plain stand-in for the TextMeshPro package (not the real one): a text set on an active object is printed when it changes, as the screen would show it.
+// A plain stand-in for the TextMeshPro package (not the real one): a text set on an active object is printed when it changes, and when its object is shown, as the screen would show it.
 using System;
 using System.Collections.Generic;
 
@@ -13,6 +13,8 @@ namespace TMPro
             set { bool changed = t != value; t = value; if (changed && gameObject.activeInHierarchy) Console.WriteLine("{0}: {1}", name, value); }
         }
         public void SetText(string sourceText) => text = sourceText;
+        // The stand-in's own: its object was shown (SetActive), so the text it holds comes on screen.
+        internal void Shown() { if (t != "" && gameObject.activeInHierarchy) Console.WriteLine("{0}: {1}", name, t); }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

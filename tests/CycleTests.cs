@@ -16,10 +16,12 @@ public class CycleTests
     List<string> sent = new List<string>();
 
     /// <summary>
-    /// The player named in the name panel and in play, the link open with the test as the server, the pid given.
+    /// A fresh start with a fresh log, the player named in the name panel and in play, the link open with the
+    /// test as the server, the pid given.
     /// </summary>
     Uistuff Join(string name, int pid)
     {
+        File.Delete(World.getlogfile());
         Fresh();
         Uistuff ui = UnityEngine.Object.FindObjectOfType<Uistuff>();
         ui.tinput.text = name;
@@ -31,13 +33,13 @@ public class CycleTests
     }
 
     /// <summary>
-    /// Seconds of frames (a master tick each) until done() holds, at most max.
+    /// Seconds of frames (a master tick each; or quarters, with frames 1) until done() holds, at most max.
     /// </summary>
-    void Seconds(int max, Func<bool> done)
+    void Seconds(int max, Func<bool> done, int frames = 4)
     {
         for (int i = 0; i < max && !done(); i++)
         {
-            Frames(4, 0.25f);
+            Frames(frames, 0.25f);
             sent.AddRange(Sent().Split('\n', StringSplitOptions.RemoveEmptyEntries));
         }
     }
@@ -47,6 +49,9 @@ public class CycleTests
     static string Mode_line(Mode.GameMode m, int counter, int pid) => "sendmode " + new SendMode(m, counter, pid, m.ToString()).ToJson();
 
     static Mode.GameMode mode_of(string line) => SendMode.FromJson(line.Substring(9)).mode;
+
+    static string Human(string name, int pid, float x) => "sendnew " + new NewPlayer(name, "player", "Player", pid, name,
+        new Vector3(x, 0, 40), false, false, 1, 2000, false, 0, 0, 0).ToJson();
 
     static string Log() => File.ReadAllText(World.getlogfile());
 
@@ -106,8 +111,7 @@ public class CycleTests
         foreach (bool robdies in new[] { true, false })
         {
             Join("alice", 5);
-            Recv("sendnew " + new NewPlayer("bob", "player", "Player", 3, "b0b", new Vector3(3, 0, 3), false, false, 1,
-                2000, false, 0, 0, 0).ToJson());
+            Recv(Human("bob", 3, 3));
             string shown = Printed(() =>
             {
                 Seconds(200, () => Mode.gamemode() == Mode.GameMode.Play);
@@ -116,6 +120,9 @@ public class CycleTests
             Aplayer rob = World.playerlist.Single(p => p.isrob);
             Assert.Contains(sent, l => l.StartsWith("sendmisc ") && l.Contains("\"tag\"") && l.Contains(rob.uid));
             Assert.Contains("Big message: Everyone Kill " + rob.username, shown);
+            // Right after a master tick: the downed get up (the robber at once) before the next one.
+            int n = Modes().Count;
+            Seconds(8, () => Modes().Count > n, 1);
             foreach (Aplayer p in World.playerlist.Where(p => p.isrob == robdies).ToList())
                 Recv("sendhit " + new Nhit(1, Vector3.forward, Vector3.zero, p.uid, 3, 2000).ToJson());
             Seconds(3, () => Mode.gamemode() == Mode.GameMode.End);
@@ -129,22 +136,28 @@ public class CycleTests
     }
 
     [Fact]
-    public void TheMasterAddsRobotsThatSeekChestsAndPlayersAndHealTheInjured()
+    public void TheMasterAddsARobotThatSeeksChestsAndPlayersAndHealsTheInjured()
     {
-        Join("alice", 5);
-        Seconds(200, () => Mode.gamemode() == Mode.GameMode.Play);
-        List<Aplayer> robots = World.playerlist.Where(p => p.isrobot).ToList();
-        Assert.Equal(3, robots.Count);
-        Assert.Equal(3, sent.Count(l => l.StartsWith("sendnew ") && l.Contains("\"isrobot\":true")));
-        // I am hurt; a robot that is not the robber gets a medkit.
-        Aplayer medic = robots.First(r => !r.isrob);
+        // Two more humans, far off: the master fills the game up to 4 with one robot. A robber heals no one:
+        // then another game.
+        Aplayer robot = null;
+        for (int i = 0; i < 6 && (robot == null || robot.isrob); i++)
+        {
+            Join("alice", 5);
+            Recv(Human("bob", 3, 40), Human("carol", 4, -40));
+            Seconds(200, () => Mode.gamemode() == Mode.GameMode.Play);
+            robot = World.playerlist.Single(p => p.isrobot);
+        }
+        Assert.False(robot.isrob);
+        Assert.Contains(sent, l => l.StartsWith("sendnew ") && l.Contains("\"isrobot\":true") && l.Contains(robot.uid));
+        // I am hurt; the robot gets a medkit.
         Recv("sendhit " + new Nhit(0.5f, Vector3.forward, Vector3.zero, World.get_me().uid, 3, 2000).ToJson(),
-            "senddrop " + NewDrop.simpledrop("Medkit", "3.1", medic.get_pos(), 3, Quaternion.identity, Vector3.zero).ToJson(),
-            "sendpick " + JsonUtility.ToJson(new DoPickup { uid = "3.1", thing = "Medkit", upid = medic.pid }));
-        string shown = Printed(() => Seconds(60, () => World.get_me().friends_isfriend(medic.pid)));
-        Assert.Contains(": I see an injured person", shown);
-        Assert.True(World.get_me().friends_isfriend(medic.pid));
-        Seconds(120, () => false);
+            "senddrop " + NewDrop.simpledrop("Medkit", "3.1", robot.get_pos(), 3, Quaternion.identity, Vector3.zero).ToJson(),
+            "sendpick " + JsonUtility.ToJson(new DoPickup { uid = "3.1", thing = "Medkit", upid = robot.pid }));
+        string shown = Printed(() => Seconds(60, () => World.get_me().friends_isfriend(robot.pid)));
+        Assert.Contains(robot.username + ": I see an injured person", shown);
+        Assert.True(World.get_me().friends_isfriend(robot.pid));
+        Seconds(240, () => false);
         string log = Log();
         Assert.Contains("robot: robot_mode Chest", log);
         Assert.Contains("robot: robot_mode Seek", log);
