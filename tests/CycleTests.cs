@@ -138,25 +138,27 @@ public class CycleTests
     [Fact]
     public void TheMasterAddsARobotThatSeeksChestsAndPlayersAndHealsTheInjured()
     {
-        // Two more humans, far off: the master fills the game up to 4 with one robot. A robber heals no one:
-        // then another game.
+        // Two more humans, far off: the master fills the game up to 4 with one robot. I am hurt and the robot
+        // gets a medkit. A robber heals no one, and a robot that walks into me (nothing here keeps bodies
+        // apart) swings from inside me and misses: then another game.
         Aplayer robot = null;
-        for (int i = 0; i < 6 && (robot == null || robot.isrob); i++)
+        string shown = "";
+        for (int i = 0; i < 8 && (robot == null || !World.get_me().friends_isfriend(robot.pid)); i++)
         {
             Join("alice", 5);
             Recv(Human("bob", 3, 40), Human("carol", 4, -40));
             Seconds(200, () => Mode.gamemode() == Mode.GameMode.Play);
             robot = World.playerlist.Single(p => p.isrobot);
+            if (robot.isrob)
+                continue;
+            Recv("sendhit " + new Nhit(0.5f, Vector3.forward, Vector3.zero, World.get_me().uid, 3, 2000).ToJson(),
+                "senddrop " + NewDrop.simpledrop("Medkit", "3.1", robot.get_pos(), 3, Quaternion.identity, Vector3.zero).ToJson(),
+                "sendpick " + JsonUtility.ToJson(new DoPickup { uid = "3.1", thing = "Medkit", upid = robot.pid }));
+            shown = Printed(() => Seconds(30, () => World.get_me().friends_isfriend(robot.pid)));
         }
-        Assert.False(robot.isrob);
-        Assert.Contains(sent, l => l.StartsWith("sendnew ") && l.Contains("\"isrobot\":true") && l.Contains(robot.uid));
-        // I am hurt; the robot gets a medkit.
-        Recv("sendhit " + new Nhit(0.5f, Vector3.forward, Vector3.zero, World.get_me().uid, 3, 2000).ToJson(),
-            "senddrop " + NewDrop.simpledrop("Medkit", "3.1", robot.get_pos(), 3, Quaternion.identity, Vector3.zero).ToJson(),
-            "sendpick " + JsonUtility.ToJson(new DoPickup { uid = "3.1", thing = "Medkit", upid = robot.pid }));
-        string shown = Printed(() => Seconds(60, () => World.get_me().friends_isfriend(robot.pid)));
-        Assert.Contains(robot.username + ": I see an injured person", shown);
         Assert.True(World.get_me().friends_isfriend(robot.pid));
+        Assert.Contains(robot.username + ": I see an injured person", shown);
+        Assert.Contains(sent, l => l.StartsWith("sendnew ") && l.Contains("\"isrobot\":true") && l.Contains(robot.uid));
         Seconds(240, () => false);
         string log = Log();
         Assert.Contains("robot: robot_mode Chest", log);
