@@ -38,6 +38,16 @@ public static class GameFixture
     }
     static readonly MainThread main = new MainThread();
 
+    // A loopback port that nothing listens on.
+    public static int FreePort()
+    {
+        System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        return port;
+    }
+
     /// <summary>
     /// A fresh start: the stand-in and PlayerPrefs forgotten, the game's statics as at load, Scene.build(), and
     /// the first frame (every Start, World's included, runs in it).

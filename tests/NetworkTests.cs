@@ -37,11 +37,7 @@ public class NetworkTests
     [Fact]
     public void JoinsTheRealServerGetsItsPidAndTheOthersGetItsSendnew()
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        new Thread(new TcpServer(port, true, Path.GetTempFileName(), false, null, null).run) { IsBackground = true }.Start();
+        int port = ServerTests.Start(out _);
         Fresh();
         // The port a client built for this server connects to.
         typeof(Network).GetField("Port", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, port);

@@ -19,12 +19,9 @@ public class ServerTests
 {
     // A real server as Main makes it, on a free loopback port. run() never returns: it runs on a
     // background thread (the threads it starts itself end with the test host).
-    static int Start(out string logfile)
+    internal static int Start(out string logfile)
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = GameFixture.FreePort();
         logfile = Path.GetTempFileName();
         TcpServer svr = new TcpServer(port, true, logfile, false, null, null);
         new Thread(svr.run) { IsBackground = true }.Start();

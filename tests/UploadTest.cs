@@ -17,10 +17,7 @@ public class UploadTest
     public void SendLogUploadsTheLogAndWithNoLogSaysSo()
     {
         // The receiver on a free loopback port, run as its Main; it never returns.
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = FreePort();
         string dir = Directory.CreateTempSubdirectory("uploads").FullName;
         MethodInfo main = Assembly.Load("upload").EntryPoint;
         new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), dir } })) { IsBackground = true }.Start();
