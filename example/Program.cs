@@ -22,7 +22,7 @@ public static class Program
     /// Runs the posted work on the main thread between frames, as the engine does for the awaits in
     /// the scripts (Network.SetupSocketAsync, Uistuff.ui_sendlog) and here for the typed lines.
     /// </summary>
-    class MainThread : SynchronizationContext
+    public class MainThread : SynchronizationContext
     {
         public readonly ConcurrentQueue<Action> work = new ConcurrentQueue<Action>();
         public override void Post(SendOrPostCallback d, object state) => work.Enqueue(() => d(state));

@@ -9,7 +9,6 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
-        internal Object owner;
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
@@ -21,8 +20,7 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : Events.UnityEvent { }
         // Listeners added at run time belong to this button: a copy made by Instantiate starts with none.
-        ButtonClickedEvent click;
-        public ButtonClickedEvent onClick { get { if (click == null || !ReferenceEquals(click.owner, this)) click = new ButtonClickedEvent { owner = this }; return click; } }
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
         protected virtual void Start() { }
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }

@@ -50,8 +50,7 @@ public class CycleTests
 
     static Mode.GameMode mode_of(string line) => SendMode.FromJson(line.Substring(9)).mode;
 
-    static string Human(string name, int pid, float x) => "sendnew " + new NewPlayer(name, "player", "Player", pid, name,
-        new Vector3(x, 0, 40), false, false, 1, 2000, false, 0, 0, 0).ToJson();
+    static string Joins(string name, int pid, float x) => "sendnew " + Human(name, pid, name, new Vector3(x, 0, 40)).ToJson();
 
     static string Log() => File.ReadAllText(World.getlogfile());
 
@@ -111,7 +110,7 @@ public class CycleTests
         foreach (bool robdies in new[] { true, false })
         {
             Join("alice", 5);
-            Recv(Human("bob", 3, 3));
+            Recv(Joins("bob", 3, 3));
             string shown = Printed(() =>
             {
                 Seconds(200, () => Mode.gamemode() == Mode.GameMode.Play);
@@ -146,7 +145,7 @@ public class CycleTests
         for (int i = 0; i < 8 && (robot == null || !World.get_me().friends_isfriend(robot.pid)); i++)
         {
             Join("alice", 5);
-            Recv(Human("bob", 3, 40), Human("carol", 4, -40));
+            Recv(Joins("bob", 3, 40), Joins("carol", 4, -40));
             Seconds(200, () => Mode.gamemode() == Mode.GameMode.Play);
             robot = World.playerlist.Single(p => p.isrobot);
             if (robot.isrob)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -31,12 +30,13 @@ public static class GameFixture
     }
 
     // The awaits' continuations (Network.SetupSocketAsync, ...) run between frames on the test's thread, as the engine runs them.
-    class MainThread : SynchronizationContext
+    static readonly Program.MainThread main = new Program.MainThread();
+
+    // Another human player as his client announces him with sendnew.
+    public static NewPlayer Human(string name, int pid, string uid, Vector3 pos, float health = 1)
     {
-        public readonly ConcurrentQueue<Action> work = new ConcurrentQueue<Action>();
-        public override void Post(SendOrPostCallback d, object state) => work.Enqueue(() => d(state));
+        return new NewPlayer(name, "player", "Player", pid, uid, pos, false, false, health, 2000, false, 0, 0, 0);
     }
-    static readonly MainThread main = new MainThread();
 
     // A loopback port that nothing listens on.
     public static int FreePort()

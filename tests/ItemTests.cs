@@ -33,7 +33,7 @@ public class ItemTests
 
     static Aplayer Bob()
     {
-        Recv("sendnew " + new NewPlayer("bob", "player", "Player", 2, "bob1", new Vector3(10, 0, 0), false, false, 1, 2000, false, 0, 0, 0).ToJson());
+        Recv("sendnew " + Human("bob", 2, "bob1", new Vector3(10, 0, 0)).ToJson());
         Frames(1);
         Sent();
         return World.playerlist.Single(p => p.pid == 2);

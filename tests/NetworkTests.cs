@@ -1,11 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
-using gamelink;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -16,7 +12,7 @@ public class NetworkTests
 {
     static NewPlayer bob(float health = 1)
     {
-        return new NewPlayer("bob", "player", "Player", 2, "u2", Vector3.zero, false, false, health, 2000, false, 0, 0, 0);
+        return Human("bob", 2, "u2", Vector3.zero, health);
     }
 
     // Me with pid 1, and bob (pid 2) as his sendnew made him; the lines sent so far are read.
@@ -41,16 +37,8 @@ public class NetworkTests
         Fresh();
         // The port a client built for this server connects to.
         typeof(Network).GetField("Port", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, port);
-        using (TcpClient other = new TcpClient()) {
-            for (int i = 0; !other.Connected; i++) {
-                try { other.Connect(IPAddress.Loopback, port); }
-                catch (SocketException) when (i < 100) { Thread.Sleep(50); }
-            }
-            other.ReceiveTimeout = 10000;
-            StreamReader r = new StreamReader(other.GetStream());
-            StreamWriter w = new StreamWriter(other.GetStream()) { AutoFlush = true, NewLine = "\n" };
-            w.WriteLine("player bob");
-            Assert.Equal("pid 1", r.ReadLine());
+        using (ServerTests.Conn other = new ServerTests.Conn(port)) {
+            Assert.Equal("pid 1", other.Say("player bob"));
 
             // The menu's "connect to server" with a name and the server's address.
             Uistuff ui = UnityEngine.Object.FindObjectOfType<Uistuff>();
@@ -60,10 +48,9 @@ public class NetworkTests
             Assert.True(Until(() => World.get_pid() == 2));
             Frames(2);
 
-            Assert.Equal("lid 1", r.ReadLine());
+            Assert.Equal("lid 1", other.Read());
             // The first line relayed from it: nothing it queued before it had joined.
-            w.WriteLine("echo");
-            string line = r.ReadLine();
+            string line = other.Say("echo");
             Assert.StartsWith("sendnew ", line);
             NewPlayer n = NewPlayer.FromJson(line.Substring(8));
             Assert.Equal(("alice", 2, World.get_me().uid), (n.username, n.pid, n.uid));

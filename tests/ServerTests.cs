@@ -10,11 +10,7 @@ using gamelink;
 using Xunit;
 
 // TcpServer keeps islocal, ismainserver and the crash-mail time in statics, and each run()
-// clears lobby_*.log in the working directory: its tests run alone, one after another.
-[CollectionDefinition("server", DisableParallelization = true)]
-public class ServerCollection { }
-
-[Collection("server")]
+// clears lobby_*.log in the working directory: its tests run alone, as all here do (GameFixture.cs).
 public class ServerTests
 {
     // A real server as Main makes it, on a free loopback port. run() never returns: it runs on a
@@ -35,7 +31,7 @@ public class ServerTests
     }
 
     // One nc-like client. The server writes a client's queued lines only after that client sends a line.
-    class Conn : IDisposable
+    internal class Conn : IDisposable
     {
         TcpClient tcp;
         StreamReader r;
