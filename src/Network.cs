@@ -374,6 +374,7 @@ public class Network : MonoBehaviour {
             isopen = true;
             constart = Time.time;
             World.Log("net:lcl: Running locally - sending player command");
+            send_clear();
             send_que(string.Format("player {0}\n", World.get_me().username));
             isopening = false;
             return;
@@ -418,6 +419,8 @@ public class Network : MonoBehaviour {
             }
             constart = Time.time;
             World.Log("net: Network link open ok");
+            // Lines queued before the link opened (pid 0 or an old pid) are dropped: the player line goes first.
+            send_clear();
             if (World.teamid > 0) {
                 // The lobby line must come before the player line so the server places the player
                 // in the team lobby.

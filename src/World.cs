@@ -329,7 +329,7 @@ public class World : MonoBehaviour {
         return p;
     }
 
-    // World, part 2: items, inventory and hits
+    // ---- items, inventory and hits
 
     // The items floating in the world, found by uid and by object.
     static List<Anitem> floats = new List<Anitem>();
@@ -477,10 +477,26 @@ public class World : MonoBehaviour {
         {
             bool isopen;
             string name;
-            if( chest ) { isopen = chest.openclose( true, false ); name = chest.name; }
-            else if( door ) { isopen = door.openclose( true, false ); name = door.name; }
-            else if( sw ) { isopen = sw.onoff( true, false ); name = sw.name; }
-            else { isopen = button.onoff( true, false ); name = button.name; }
+            if( chest )
+            {
+                isopen = chest.openclose( true, false );
+                name = chest.name;
+            }
+            else if( door )
+            {
+                isopen = door.openclose( true, false );
+                name = door.name;
+            }
+            else if( sw )
+            {
+                isopen = sw.onoff( true, false );
+                name = sw.name;
+            }
+            else
+            {
+                isopen = button.onoff( true, false );
+                name = button.name;
+            }
             send_cmd( "sendopen", new DoOpen( name, isopen ).ToJson(), false );
             return Clips.Open;
         }
@@ -721,21 +737,21 @@ public class World : MonoBehaviour {
     public static void Warn( string f, params object[] args )
     {
         string line = fmt( f, args );
-        Log( "{0}", line );
+        World.Log( "{0}", line );
         if( ui ) ui.msg_line( line );
     }
 
     public static void Bigmsg( string f, params object[] args )
     {
         string line = fmt( f, args );
-        Log( "{0}", line );
+        World.Log( "{0}", line );
         if( ui ) ui.ui_bigmsg( line, 3 );
     }
 
     public static void BigmsgFast( string f, params object[] args )
     {
         string line = fmt( f, args );
-        Log( "{0}", line );
+        World.Log( "{0}", line );
         // 0 takes Uistuff's short default, for counters that tick every second.
         if( ui ) ui.ui_bigmsg( line, 0 );
     }
@@ -820,8 +836,6 @@ public class World : MonoBehaviour {
 
     public static void set_join_server( bool b )
     {
-        // Lines queued in the menu, before any game, would reach the first one with pid 0.
-        if( b && !can_join_server ) net.send_clear();
         can_join_server = b;
     }
 
@@ -872,8 +886,6 @@ public class World : MonoBehaviour {
         floats_clear();
         me.new_level();
         net.doclose( "game_restart" );
-        // Lines queued for the old game (or before any) would reach the new one with a stale pid.
-        net.send_clear();
         net.lobby_reset();
         net.doreset();
     }
@@ -1095,6 +1107,10 @@ public class World : MonoBehaviour {
         return start_point() + new Vector3( Mathf.Cos( a ), 0, Mathf.Sin( a ) ) * 5;
     }
 
+    /// <summary>
+    /// On every client: one pedestal a player. Every player has the pedestal of its rank by pid, so all
+    /// clients agree, and each client places its own players on theirs.
+    /// </summary>
     public static void create_pedistals()
     {
         foreach( GameObject g in pedestals )
@@ -1103,17 +1119,20 @@ public class World : MonoBehaviour {
         GameObject proto = Resources.Load( "Prefabs/Pedestal" ) as GameObject;
         for( int i = 0; i < playerlist.Count; i++ )
             pedestals.Add( Instantiate( proto, pedestal_pos( i ), Quaternion.identity ) );
+        List<Aplayer> bypid = playerlist.OrderBy( p => p.pid ).ToList();
+        foreach( Aplayer p in my_players() )
+        {
+            int i = bypid.IndexOf( p );
+            World.Log( "pedestal: {0} pid {1} on pedestal {2} at {3}", p.username, p.pid, i, pedestal_pos( i ) );
+            p.setpos( pedestal_pos( i ) + Vector3.up );
+        }
     }
 
     /// <summary>
-    /// Every player has the pedestal of its rank by pid, so all clients agree; this client places
-    /// its own players, and everyone is frozen until player_release.
+    /// On the master: everyone, on the pedestals since create_pedistals, is frozen until player_release.
     /// </summary>
     public static void on_your_marks()
     {
-        List<Aplayer> bypid = playerlist.OrderBy( p => p.pid ).ToList();
-        foreach( Aplayer p in my_players() )
-            p.setpos( pedestal_pos( bypid.IndexOf( p ) ) + Vector3.up );
         foreach( Aplayer p in playerlist )
             net.send_cmd( "sendmisc", new Mymisc( p.pid, "freeze", "" ).ToJson(), true );
     }

@@ -105,6 +105,25 @@ public class CycleTests
     }
 
     [Fact]
+    public void AtCountdownSevenEachClientPutsItsOwnPlayerOnThePedestalOfItsRank()
+    {
+        // bob (pid 3) follows the master alice (pid 5), who stands far off: his rank by pid is 0.
+        Join("bob", 3);
+        Recv(Joins("alice", 5, 0));
+        for (int counter = 9; counter >= 7; counter--)
+        {
+            Recv(Mode_line(Mode.GameMode.Countdown, counter, 5));
+            Seconds(1, () => false);
+        }
+        // The controller walks him there in ten steps.
+        Seconds(2, () => false);
+        Assert.False(World.is_master());
+        Assert.Contains("pedestal: bob pid 3 on pedestal 0", Log());
+        Vector3 at = World.get_me().get_pos();
+        Assert.Equal((5f, 0f), (Mathf.Round(at.x), Mathf.Round(at.z)));
+    }
+
+    [Fact]
     public void TagEndsWhenTheRobberDiesOrEveryoneElseIsDownAndWinOrLossIsRecorded()
     {
         foreach (bool robdies in new[] { true, false })
