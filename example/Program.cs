@@ -41,6 +41,7 @@ public static class Program
         var main = new MainThread();
         SynchronizationContext.SetSynchronizationContext(main);
         Scene.build();
+        sticks = GameObject.Find("UI_Canvas_StarterAssetsInputs_Joysticks").GetComponent<UICanvasControllerInput>();
         new Thread(() =>
         {
             string line;
@@ -80,9 +81,13 @@ public static class Program
         }
     }
 
+    // The on-screen sticks' canvas, kept from the start: the menu hides it without a touch screen.
+    static UICanvasControllerInput sticks;
+
     /// <summary>
     /// One typed line: "quit"; "key 2" (characters typed); "move x y", "look x y", "jump true",
-    /// "attack true", ... (the player's StarterAssetsInputs); "pref key value" (a PlayerPrefs string);
+    /// "attack true", ... (the on-screen sticks and buttons: UICanvasControllerInput's Virtual... calls,
+    /// which FirstPersonController joined to the player's inputs); "pref key value" (a PlayerPrefs string);
     /// "field = text" (a Uistuff input field); or a Uistuff method and its argument, as its button
     /// calls it ("ui_play", "ui_say hello there", "ui_pause true").
     /// </summary>
@@ -93,18 +98,18 @@ public static class Program
             return;
         string rest = line.Trim().Substring(w[0].Length).Trim();
         Uistuff ui = UnityEngine.Object.FindObjectOfType<Uistuff>();
-        StarterAssetsInputs input = World.get_me().go.GetComponent<StarterAssetsInputs>();
         MethodInfo m = typeof(Uistuff).GetMethod(w[0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly);
-        MethodInfo press = typeof(StarterAssetsInputs).GetMethod(char.ToUpper(w[0][0]) + w[0].Substring(1) + "Input");
+        string button = "Virtual" + char.ToUpper(w[0][0]) + w[0].Substring(1);
+        MethodInfo press = typeof(UICanvasControllerInput).GetMethod(button + "Input") ?? typeof(UICanvasControllerInput).GetMethod(button);
         if (w[0] == "quit")
             Application.Quit();
         else if (w[0] == "key")
             foreach (char c in rest)
                 Keyboard.current.Type(c);
         else if (w[0] == "move")
-            input.MoveInput(new Vector2(num(w[1]), num(w[2])));
+            sticks.VirtualMoveInput(new Vector2(num(w[1]), num(w[2])));
         else if (w[0] == "look")
-            input.LookInput(new Vector2(num(w[1]), num(w[2])), 0);
+            sticks.VirtualLookInput(new Vector2(num(w[1]), num(w[2])));
         else if (w[0] == "pref")
             PlayerPrefs.SetString(w[1], w[2]);
         else if (w.Length > 1 && w[1] == "=" && typeof(Uistuff).GetField(w[0])?.GetValue(ui) is TMP_InputField f)
@@ -116,7 +121,7 @@ public static class Program
             m.Invoke(ui, ps.Select((p, i) => Convert.ChangeType(a[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
         }
         else if (press != null && w.Length == 2)
-            press.Invoke(input, new object[] { bool.Parse(w[1]) });
+            press.Invoke(sticks, new object[] { bool.Parse(w[1]) });
         else
             Console.WriteLine("? {0}", line);
     }

@@ -22,6 +22,10 @@ public static class Scene
         item("Chest", 1, typeof(Chest), typeof(Animator));
         item("Grenade", 0.3f, typeof(Grenade)).GetComponent<SphereCollider>().isTrigger = true;
         item("Ball", 0.5f);
+        // The rest that chests drop and players carry; a player's hand holds a copy of the same prefab.
+        foreach (Oname o in new[] { Oname.Sword_copper, Oname.Sword_steel, Oname.Sword_diamond, Oname.Shield_wood,
+            Oname.Shield_diamond, Oname.Diamond, Oname.Apple, Oname.Frog, Oname.Jetpack, Oname.Medkit })
+            item(o.ToString(), 0.5f);
         prefab("Blood1", typeof(ParticleSystem));
         // The skins that World.apply_skins puts on a player (next_char's, and the ghost's after a respawn).
         foreach (string skin in new[] { "Player_b", "Player_c", "19_zombie_man" })
@@ -130,7 +134,7 @@ public static class Scene
         FirstPersonController fp = p.GetComponent<FirstPersonController>();
         fp.healthbar = make("HealthBar", p, typeof(HealthBar), typeof(Slider)).GetComponent<HealthBar>();
         fp.healthbar.slider = fp.healthbar.GetComponent<Slider>();
-        fp.playername = make("Player name", p, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        fp.playername = make("Player name", p, typeof(TextMeshProUGUI), typeof(Billboard)).GetComponent<TMP_Text>();
         make("PlayerCameraRoot", p).transform.localPosition = new Vector3(0, 1.4f, 0);
         make("ulookat", p).transform.localPosition = new Vector3(0, 1.15f, 0);
         make("groundball", p);
@@ -140,6 +144,9 @@ public static class Scene
             GameObject trig = make(t, p, typeof(Mytrigger), typeof(SphereCollider));
             trig.GetComponent<SphereCollider>().isTrigger = true;
         }
+        // The hand's reach (Trigger, held at arm's length ahead) touches what lies around it, short of
+        // the player's own hand.
+        p.transform.Find("Trigger").GetComponent<SphereCollider>().radius = 1.5f;
         // The body others hit: a player's collider on layer 3 with its outline and skin.
         GameObject capsule = make("Capsule", p, typeof(SphereCollider), typeof(Outlinable), typeof(SkinnedMeshRenderer));
         capsule.layer = 3;
@@ -162,24 +169,70 @@ public static class Scene
         GameObject map = make(name, null);
         map.tag = "Map";
         make("StartPoint", map);
-        // What players work in a map: a gold chest, a door, a switch moving a gate, and a code pad (code 2: its
-        // second button alone) whose Doballs drops a ball that rolls into the BallTrigger.
-        at(make("GoldChest", map, typeof(Chest), typeof(Animator), typeof(Outlinable)), 10, 10).GetComponent<Chest>().isgold = true;
-        at(make("Door", map, typeof(Door), typeof(Animator)), -10, 10);
-        GameObject gate = at(make("Gate", map, typeof(Mover)), 12, -10);
+        // What players work in a map, near the start point (a player starts there facing +z): in a row 4.5 ahead
+        // a door, a gold chest, a switch moving a gate, and a code pad (code 2: its second button alone, the
+        // nearer one) whose Doballs drops a ball 3 above it, into the BallTrigger.
+        at(touch(make("GoldChest", map, typeof(Chest), typeof(Animator), typeof(Outlinable)), 1, 1), 0, 4.5f).GetComponent<Chest>().isgold = true;
+        at(touch(make("Door", map, typeof(Door), typeof(Animator)), 1, 1), -3.5f, 4.5f);
+        GameObject gate = at(make("Gate", map, typeof(Mover)), 3.5f, 8);
         gate.GetComponent<Mover>().relmove = new Vector3(0, 3, 0);
-        at(make("Switch", map, typeof(Switch), typeof(Animator)), 10, -10).GetComponent<Switch>().gomover = gate;
-        CodePad pad = at(make("CodePad", map, typeof(CodePad)), -10, -10).GetComponent<CodePad>();
+        at(touch(make("Switch", map, typeof(Switch), typeof(Animator)), 1, 1), 3.5f, 4.5f).GetComponent<Switch>().gomover = gate;
+        // Turned so that its buttons' row points at the player: x = 7.
+        CodePad pad = at(make("CodePad", map, typeof(CodePad)), 7.75f, 5.75f).GetComponent<CodePad>();
+        pad.transform.SetPositionAndRotation(pad.transform.position + Vector3.up, Quaternion.Euler(0, 90, 0));
         pad.code = 2;
-        pad.doitobject = at(make("Balls", map, typeof(Doballs)), 20, 0);
+        pad.doitobject = at(make("Balls", map, typeof(Doballs)), 7, 9);
         for (int i = 0; i < 2; i++)
         {
-            GameObject b = make("Button", pad.gameObject, typeof(PushButton));
+            GameObject b = touch(make("Button", pad.gameObject, typeof(PushButton)), 0.5f, 0);
             b.transform.localPosition = new Vector3(0.5f + 0.75f * i, 0, -0.75f);
             b.GetComponent<PushButton>().doitobject = pad.gameObject;
             make("Top", b);
         }
-        at(make("BallTrigger", map, typeof(BallTrigger), typeof(SphereCollider)), 20, 10).GetComponent<SphereCollider>().isTrigger = true;
+        // The stand-in's ball stays where it is dropped: the trigger reaches up to it.
+        GameObject balltrigger = at(make("BallTrigger", map, typeof(BallTrigger), typeof(SphereCollider)), 7, 9);
+        balltrigger.GetComponent<SphereCollider>().isTrigger = true;
+        balltrigger.GetComponent<SphereCollider>().radius = 3;
+        // Floor pads behind: a bounce pad, and a teleport that sets a player down in front of the start button.
+        pad_at(make("BouncePad", map, typeof(TrigBounce)), 7, 0);
+        pad_at(make("Teleport", map, typeof(Trigger)), 7, -4).GetComponent<Trigger>().JumpTo = at(make("JumpTo", map), 10.5f, 3);
+        GameObject start = touch(at(make("StartButton", map, typeof(PushButton), typeof(doit_startgame)), 10.5f, 4.5f), 0.5f, 0);
+        start.transform.position += Vector3.up;
+        start.GetComponent<PushButton>().doitobject = start;
+        make("Top", start);
+        // Far off: a tower whose detail hides (its lod0 shows) with no player within 30, and trees hidden far from me.
+        GameObject tower = at(make("Tower", map, typeof(Lodmod)), 0, 40);
+        tower.GetComponent<Lodmod>().disable = 30;
+        make("lod0", tower).SetActive(false);
+        make("Detail", tower);
+        GameObject trees = at(make("Trees", map, typeof(Hidefar)), -40, 0);
+        trees.GetComponent<Hidefar>().diameter = 20;
+        make("Tree", trees);
+    }
+
+    /// <summary>
+    /// What a player swings at: a collider at that height on layer 8, which the player's ray
+    /// (FirstPersonController.touchmask) meets, outlined when aimed at.
+    /// </summary>
+    static GameObject touch(GameObject g, float radius, float height)
+    {
+        g.layer = 8;
+        if (!g.GetComponent<Outlinable>())
+            g.AddComponent<Outlinable>();
+        SphereCollider c = g.AddComponent<SphereCollider>();
+        c.radius = radius;
+        c.center = new Vector3(0, height, 0);
+        return g;
+    }
+
+    /// <summary>
+    /// A floor pad: a trigger that a player's body (its CharacterController, at its feet) enters.
+    /// </summary>
+    static GameObject pad_at(GameObject g, float x, float z)
+    {
+        g.AddComponent<SphereCollider>().isTrigger = true;
+        g.GetComponent<SphereCollider>().radius = 1;
+        return at(g, x, z);
     }
 
     static GameObject at(GameObject g, float x, float z)

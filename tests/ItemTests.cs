@@ -156,10 +156,10 @@ public class ItemTests
     {
         Start();
         Lobby();
-        GameObject gold = GameObject.Find("chest.10.10");
+        GameObject gold = GameObject.Find("chest.0.4");
         Swing(gold.transform, true);
         string open = Line(Sent(), "sendopen");
-        Assert.Equal("sendopen {\"name\":\"chest.10.10\",\"isopen\":true}", open);
+        Assert.Equal("sendopen {\"name\":\"chest.0.4\",\"isopen\":true}", open);
         Frames(60);
         Assert.Equal(0, Count(Sent(), "senddrop"));
         // the master, whose chests the countdown closed and filled, hears of it
@@ -185,7 +185,7 @@ public class ItemTests
         Start();
         Lobby();
         Transform gate = GameObject.Find("Gate").transform;
-        foreach (string name in new[] { "door.-10.10", "switch.10.-10", "button.-38.0.-43" })
+        foreach (string name in new[] { "door.-3.4", "switch.3.4", "button.28.4.21" })
         {
             Transform t = GameObject.Find(name).transform;
             Swing(t, true);
@@ -217,21 +217,19 @@ public class ItemTests
         Swing(buttons[1], true);
         Anitem ball = World.find_float(GameObject.Find("Ball(Clone)"));
         Assert.NotNull(ball);
-        Sent();
-        // it rolls into the trigger: only the master takes it and drops the treasure
-        ball.go.transform.position = new Vector3(20, 0, 10);
+        // it lands in the trigger: only the master takes it and drops the treasure
         Frames(2);
         Assert.Equal(0, Count(Sent(), "senddestroy"));
         Assert.NotNull(World.find_float(ball.uid));
         World.mode.set_master(1);
-        ball.go.transform.position = new Vector3(20, 3, 0);
-        Frames(1);
-        ball.go.transform.position = new Vector3(20, 0, 10);
+        Swing(buttons[1], true);
+        Swing(buttons[1], true);
+        Sent();
         Frames(2);
         string sent = Sent();
         Assert.Equal(1, Count(sent, "senddestroy"));
         Assert.Equal(1, Count(sent, "senddrop"));
-        Assert.Null(World.find_float(ball.uid));
+        Assert.Equal(1, GameObject.FindObjectsOfType<Floating>().Count(f => f.name == "Ball(Clone)"));
     }
 
     [Fact]
@@ -249,5 +247,36 @@ public class ItemTests
         Assert.Equal(0.5f, bob.get_health(), 3);
         Assert.Null(World.find_float("g2"));
         Assert.NotNull(World.find_float("g1"));
+    }
+
+    [Fact]
+    public void TeleportSetsMeDownAtItsJumpTo()
+    {
+        Start();
+        Lobby();
+        Frames(250); // a player's teleports are 5 s apart, the first too
+        Me.go.GetComponent<FirstPersonController>().setpos(GameObject.Find("Teleport").transform.position);
+        Frames(2);
+        Assert.Equal(GameObject.Find("JumpTo").transform.position, Me.get_pos());
+    }
+
+    [Fact]
+    public void BouncePadThrowsMeUp()
+    {
+        Start();
+        Lobby();
+        Me.go.GetComponent<FirstPersonController>().setpos(GameObject.Find("BouncePad").transform.position);
+        Frames(25);
+        Assert.True(Me.get_pos().y > 5);
+    }
+
+    [Fact]
+    public void StartButtonAsksTheMasterToStart()
+    {
+        Start();
+        Lobby();
+        Swing(GameObject.FindObjectOfType<doit_startgame>().transform, true);
+        Frames(1);
+        Assert.Contains("sendmode " + new SendMode(Mode.GameMode.Start, 6, 1, "Start").ToJson(), Sent());
     }
 }
