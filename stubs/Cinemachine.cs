@@ -1,4 +1,4 @@
-// A plain stand-in for the Cinemachine package (not the real one): the virtual camera runs its extensions after the Body stage.
+// A plain stand-in for the Cinemachine package (not the real one): the camera extension's callback and the utilities it calls.
 using System;
 using UnityEngine;
 
@@ -18,27 +18,11 @@ namespace Cinemachine
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
         public Transform Follow { get; set; }
-        public CameraState State { get; protected set; } = new CameraState { ReferenceUp = Vector3.up };
-    }
-
-    public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
-    {
-        // The camera holds its place (no Body component here); the extensions then adjust it.
-        void LateUpdate()
-        {
-            var state = new CameraState { RawPosition = transform.position, ReferenceUp = Vector3.up };
-            foreach (var e in GetComponents<CinemachineExtension>())
-                if (e.enabled)
-                    e.InvokePostPipelineStageCallback(this, CinemachineCore.Stage.Body, ref state, Time.deltaTime);
-            State = state;
-            transform.position = state.RawPosition;
-        }
+        public CameraState State { get; } = new CameraState { ReferenceUp = Vector3.up };
     }
 
     public abstract class CinemachineExtension : MonoBehaviour
     {
-        public void InvokePostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime)
-            => PostPipelineStageCallback(vcam, stage, ref state, deltaTime);
         protected abstract void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime);
     }
 }

@@ -8,7 +8,4 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position { get; set; }
     }
-
-    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
 }

@@ -99,7 +99,6 @@ namespace UnityEngine
                 float ez = MathF.Atan2(2 * (q.w * q.z + q.x * q.y), 1 - 2 * (q.x * q.x + q.z * q.z)) * Deg;
                 return new Vector3(Wrap(MathF.Asin(sx) * Deg), Wrap(ey), Wrap(ez));
             }
-            set => this = Euler(value);
         }
         static float Wrap(float a) { a %= 360; return a < 0 ? a + 360 : a; }
 

@@ -25,15 +25,12 @@ namespace UnityEngine
         internal virtual Object Copy() { var c = (Object)MemberwiseClone(); c.destroyed = false; return c; }
         public int GetInstanceID() => GetHashCode();
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Engine.Clone(original, null, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
             => (T)Engine.Clone(original, parent, position, rotation);
 
         public static void Destroy(Object obj) => Engine.MarkDestroy(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>() where T : Object => (T)Engine.FindObjects(typeof(T)).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T)).Cast<T>().ToArray();
@@ -102,7 +99,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);

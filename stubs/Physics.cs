@@ -65,7 +65,6 @@ namespace UnityEngine
     public class CharacterController : Collider
     {
         public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2;
         public Vector3 center { get; set; }
         public Vector3 velocity { get; private set; }
         public bool isGrounded { get; private set; }
@@ -91,7 +90,6 @@ namespace UnityEngine
         public bool detectCollisions { get; set; } = true;
         public bool isKinematic { get; set; }
         public float mass { get; set; } = 1;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MovePosition(Vector3 position) => transform.position = position;
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)

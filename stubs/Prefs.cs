@@ -32,8 +32,6 @@ namespace UnityEngine
             All().TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0) =>
             All().TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
-        public static bool HasKey(string key) => All().ContainsKey(key);
-        public static void DeleteKey(string key) { All().Remove(key); Save(); }
         public static void Save() => System.IO.File.WriteAllText(File, JsonSerializer.Serialize(All()));
     }
 
@@ -54,7 +52,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void LogWarning(object message) => Console.Error.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
     }
 
@@ -68,8 +65,8 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        static int level = 3;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
+        // Nothing is drawn here: the level changes nothing.
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
     }
 
     public enum CursorLockMode { None, Locked, Confined }

@@ -13,11 +13,8 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
@@ -39,12 +36,10 @@ namespace UnityEngine
             set => localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
         internal Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         internal Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         internal Vector3 InverseTransformPoint(Vector3 p) => Div(Quaternion.Inverse(rotation) * (p - position), lossyScale);
@@ -52,8 +47,6 @@ namespace UnityEngine
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
         public void Translate(float x, float y, float z) => position += rotation * new Vector3(x, y, z);
-        public void LookAt(Transform target) => LookAt(target.position);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             var d = worldPosition - position;

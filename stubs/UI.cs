@@ -1,5 +1,4 @@
 // A plain stand-in for the Unity engine's UI package (not the real one): the controls keep their values.
-using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
@@ -8,18 +7,16 @@ namespace UnityEngine.Events
 
     public class UnityEvent
     {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
+        // Nothing here clicks a button: the listeners are never called.
+        public void AddListener(UnityAction call) { }
     }
 }
 
 namespace UnityEngine.UI
 {
-    public class Button : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+    public class Button : MonoBehaviour
     {
         public class ButtonClickedEvent : Events.UnityEvent { }
-        // Listeners added at run time belong to this button: a copy made by Instantiate starts with none.
         public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
         protected virtual void Start() { }
         public virtual void OnPointerDown(PointerEventData eventData) { }
@@ -29,9 +26,7 @@ namespace UnityEngine.UI
     public class Slider : MonoBehaviour
     {
         float v;
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1;
-        public float value { get => v; set => v = Mathf.Clamp(value, minValue, maxValue); }
+        public float value { get => v; set => v = Mathf.Clamp01(value); }
     }
 
     public class Image : MonoBehaviour
