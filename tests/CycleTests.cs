@@ -160,7 +160,6 @@ public class CycleTests
         // gets a medkit. A robber heals no one, and a robot that walks into me (nothing here keeps bodies
         // apart) swings from inside me and misses: then another game.
         Aplayer robot = null;
-        string shown = "";
         for (int i = 0; i < 8 && (robot == null || !World.get_me().friends_isfriend(robot.pid)); i++)
         {
             Join("alice", 5);
@@ -172,10 +171,11 @@ public class CycleTests
             Recv("sendhit " + new Nhit(0.5f, Vector3.forward, Vector3.zero, World.get_me().uid, 3, 2000).ToJson(),
                 "senddrop " + NewDrop.simpledrop("Medkit", "3.1", robot.get_pos(), 3, Quaternion.identity, Vector3.zero).ToJson(),
                 "sendpick " + JsonUtility.ToJson(new DoPickup { uid = "3.1", thing = "Medkit", upid = robot.pid }));
-            shown = Printed(() => Seconds(30, () => World.get_me().friends_isfriend(robot.pid)));
+            Seconds(30, () => World.get_me().friends_isfriend(robot.pid));
         }
         Assert.True(World.get_me().friends_isfriend(robot.pid));
-        Assert.Contains(robot.username + ": I see an injured person", shown);
+        // Said when it first saw someone hurt (the robot may have hurt me in the countdown).
+        Assert.Contains(robot.username + ": I see an injured person", Log());
         Assert.Contains(sent, l => l.StartsWith("sendnew ") && l.Contains("\"isrobot\":true") && l.Contains(robot.uid));
         Seconds(240, () => false);
         string log = Log();

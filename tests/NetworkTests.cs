@@ -49,8 +49,10 @@ public class NetworkTests
             Frames(2);
 
             Assert.Equal("lid 1", other.Read());
-            // The first line relayed from it: nothing it queued before it had joined.
+            // The first line relayed from it (once the server has read it): nothing it queued before it had joined.
             string line = other.Say("echo");
+            for (int i = 0; i < 100 && line == "echo back"; i++)
+                line = other.Say("echo");
             Assert.StartsWith("sendnew ", line);
             NewPlayer n = NewPlayer.FromJson(line.Substring(8));
             Assert.Equal(("alice", 2, World.get_me().uid), (n.username, n.pid, n.uid));

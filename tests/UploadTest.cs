@@ -21,6 +21,7 @@ public class UploadTest
         string dir = Directory.CreateTempSubdirectory("uploads").FullName;
         MethodInfo main = Assembly.Load("upload").EntryPoint;
         new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), dir } })) { IsBackground = true }.Start();
+        new ServerTests.Conn(port).Dispose(); // once it listens
 
         File.Delete(World.getlogfile());
         Fresh();
