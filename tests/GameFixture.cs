@@ -50,14 +50,16 @@ public static class GameFixture
 
     /// <summary>
     /// A fresh start: the stand-in and PlayerPrefs forgotten, the game's statics as at load, Scene.build(), and
-    /// the first frame (every Start, World's included, runs in it).
+    /// the first frame (every Start, World's included, runs in it). With keepprefs, the next run of the same
+    /// client: PlayerPrefs are read again from their file.
     /// </summary>
-    public static void Fresh()
+    public static void Fresh(bool keepprefs = false)
     {
         SynchronizationContext.SetSynchronizationContext(main);
         main.work.Clear();
         Engine.Reset();
-        File.Delete("playerprefs.json");
+        if (!keepprefs)
+            File.Delete("playerprefs.json");
         // A value again; a list, a Mode, a lock object made anew, empty as its initializer made it.
         foreach (var (f, v) in statics)
             f.SetValue(null, v == null || v is string || v is Array || v.GetType().IsValueType || v.GetType().GetConstructor(Type.EmptyTypes) == null

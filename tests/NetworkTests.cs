@@ -25,7 +25,7 @@ public class NetworkTests
     }
 
     // A text of the Canvas (shown or not).
-    static string text(string name)
+    internal static string text(string name)
     {
         return GameObject.Find("Canvas").GetComponentsInChildren<TMP_Text>(true).Single(t => t.gameObject.name == name).text;
     }
