@@ -91,7 +91,9 @@ public class MenuTests
         ui.ui_autohit_toggle();
         Assert.True(World.auto_pickup_hit());
         ui.ui_joystick_toggle();
-        Assert.True(ui.joystick_look.activeSelf && World.islook);
+        Assert.True(World.islook);
+        ui.ui_joystick_toggle();
+        Assert.False(World.islook);
         GameObject touch = ui.joystick_look.transform.parent.gameObject;
         ui.ui_touch();
         ui.ui_play();

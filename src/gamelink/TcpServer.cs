@@ -405,7 +405,7 @@ namespace gamelink
             lobbies.Add(current);
         }
         public void log(String str) {
-            if (islocal) {
+            if (islocal || fs == null) { // islocal is shared: a local server (no log) sees it cleared by the next server
                 return ;
             }
             lock (fs) {
