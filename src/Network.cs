@@ -418,6 +418,8 @@ public class Network : MonoBehaviour {
             }
             constart = Time.time;
             World.Log("net: Network link open ok");
+            // Lines queued while the link was opening carry no pid yet: none may come before the player line.
+            send_clear();
             if (World.teamid > 0) {
                 // The lobby line must come before the player line so the server places the player
                 // in the team lobby.
