@@ -42,14 +42,6 @@ public class MenuTests
         return got;
     }
 
-    // A skin's own mesh, to tell which skin a player wears.
-    static Mesh Skin(string prefab)
-    {
-        Mesh m = new Mesh();
-        ((GameObject)Resources.Load("Prefabs/" + prefab)).GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh = m;
-        return m;
-    }
-
     [Fact]
     public void PlayWithoutANameIsRefusedAndJoinsNothing()
     {
@@ -73,9 +65,13 @@ public class MenuTests
     [Fact]
     public void OptionsAndTheNextCharacterAreAppliedAndKeptForTheNextRun()
     {
-        Uistuff ui = Named("alice", 1);
+        Fresh();
+        Uistuff ui = Object.FindObjectOfType<Uistuff>();
+        ui.tinput.text = "alice";
         NatureRendererCameraSettings ncs = ui.maincamera.GetComponent<NatureRendererCameraSettings>();
-        Mesh b = Skin("Player_b");
+        // The next skin's own mesh, to tell which skin the player wears.
+        Mesh b = new Mesh();
+        ((GameObject)Resources.Load("Prefabs/Player_b")).GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh = b;
         ui.ui_options();
         ui.tdropdown.value = 3; // "Medium", after "Auto Tune"
         ui.slider.value = 0.25f;
@@ -177,7 +173,7 @@ public class MenuTests
         try
         {
             Uistuff ui = Named("alice", port);
-            Assert.Contains("Big message: Server Started ", Printed(() =>
+            Assert.Matches("Big message: Server Started \\S+ " + port + "\n", Printed(() =>
             {
                 ui.ui_server();
                 Frames(2);
