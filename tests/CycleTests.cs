@@ -65,11 +65,15 @@ public class CycleTests
         Recv(start);
         Seconds(600, () => Mode.gamemode() == Mode.GameMode.Continue);
         List<string> modes = Modes();
+        int end = modes.FindIndex(l => l.EndsWith("\"counter\":0,\"msg\":\"End\"}"));
+        Assert.True(end > 0);
+        // After it only a Start may come: the next game, asked for when a robot pressed the start button in Play.
+        Assert.All(modes.Skip(end + 1), l => Assert.Equal(Mode.GameMode.Start, mode_of(l)));
+        modes = modes.Take(end + 1).ToList();
         Assert.All(modes, l => Assert.Equal(5, SendMode.FromJson(l.Substring(9)).pid));
         Assert.Equal(new[] { Mode.GameMode.Lobby, Mode.GameMode.Countdown, Mode.GameMode.Play, Mode.GameMode.End },
             modes.Select(mode_of).Distinct());
         Assert.InRange(modes.Count(l => mode_of(l) == Mode.GameMode.Lobby), 7, 9);
-        Assert.EndsWith("\"counter\":0,\"msg\":\"End\"}", modes.Last());
         Assert.True(ui.continuepanel.activeSelf);
 
         // bob follows the master's lines, one a second, and his Start press is the line the master took.
