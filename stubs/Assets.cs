@@ -5,16 +5,12 @@ namespace EPOOutline
 {
     public class Outlinable : MonoBehaviour
     {
-        // Views on the outline's own flags, so that a copy made by Instantiate keeps its own.
-        bool front = true, back = true;
         public class OutlineProperties
         {
-            readonly Outlinable o; readonly bool isFront;
-            internal OutlineProperties(Outlinable o, bool isFront) { this.o = o; this.isFront = isFront; }
-            public bool Enabled { get => isFront ? o.front : o.back; set { if (isFront) o.front = value; else o.back = value; } }
+            public bool Enabled { get; set; }
         }
-        public OutlineProperties FrontParameters => new OutlineProperties(this, true);
-        public OutlineProperties BackParameters => new OutlineProperties(this, false);
+        public OutlineProperties FrontParameters { get; } = new OutlineProperties();
+        public OutlineProperties BackParameters { get; } = new OutlineProperties();
     }
 }
 

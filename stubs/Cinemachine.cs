@@ -12,12 +12,12 @@ namespace Cinemachine
 
     public static class CinemachineCore
     {
-        public enum Stage { Body, Aim, Noise, Finalize }
+        public enum Stage { Body }
     }
 
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
-        public Transform Follow { get; set; }
+        public Transform Follow { get; }
         public CameraState State { get; } = new CameraState { ReferenceUp = Vector3.up };
     }
 

@@ -99,7 +99,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();

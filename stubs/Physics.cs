@@ -4,9 +4,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
+    public enum ForceMode { Force, Impulse, VelocityChange }
 
     public struct LayerMask
     {
@@ -19,15 +18,14 @@ namespace UnityEngine
 
     public struct Ray
     {
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get; set; }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider?.transform;
@@ -35,13 +33,13 @@ namespace UnityEngine
 
     public class Collision
     {
-        public Vector3 relativeVelocity { get; set; }
+        public Vector3 relativeVelocity { get; }
     }
 
     public class ControllerColliderHit
     {
-        public Collider collider { get; set; }
-        public Vector3 moveDirection { get; set; }
+        public Collider collider { get; }
+        public Vector3 moveDirection { get; }
     }
 
     public class Collider : Component
@@ -64,22 +62,17 @@ namespace UnityEngine
 
     public class CharacterController : Collider
     {
-        public float radius { get; set; } = 0.5f;
-        public Vector3 center { get; set; }
+        public float radius { get; } = 0.5f;
         public Vector3 velocity { get; private set; }
-        public bool isGrounded { get; private set; }
-        internal override Vector3 Center => transform.TransformPoint(center);
         internal override float Radius => radius * Scale;
 
-        public CollisionFlags Move(Vector3 motion)
+        public void Move(Vector3 motion)
         {
             var from = transform.position;
             var to = from + motion;
-            isGrounded = to.y <= 0;
-            if (isGrounded) to.y = 0;
+            if (to.y <= 0) to.y = 0;
             transform.position = to;
             velocity = Time.deltaTime > 0 ? (to - from) / Time.deltaTime : Vector3.zero;
-            return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
         }
     }
 
@@ -87,15 +80,14 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public bool isKinematic { get; set; }
-        public float mass { get; set; } = 1;
+        public bool detectCollisions { get; set; }
+        public bool isKinematic { get; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MovePosition(Vector3 position) => transform.position = position;
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (mode == ForceMode.VelocityChange) velocity += force;
-            else if (mode == ForceMode.Impulse) velocity += force / mass;
+            else if (mode == ForceMode.Impulse) velocity += force;
         }
     }
 
@@ -128,7 +120,7 @@ namespace UnityEngine
                 float t = System.MathF.Max(0, -b - System.MathF.Sqrt(disc));
                 if (t > maxDistance || found && t >= hitInfo.distance) continue;
                 var p = origin + d * t;
-                hitInfo = new RaycastHit { point = p, normal = (p - c.Center).normalized, distance = t, collider = c };
+                hitInfo = new RaycastHit { point = p, distance = t, collider = c };
                 found = true;
             }
             return found;

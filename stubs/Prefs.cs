@@ -35,7 +35,7 @@ namespace UnityEngine
         public static void Save() => System.IO.File.WriteAllText(File, JsonSerializer.Serialize(All()));
     }
 
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, Android, IPhonePlayer }
+    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, IPhonePlayer }
 
     public static class Application
     {
@@ -55,7 +55,7 @@ namespace UnityEngine
         public static void LogError(object message) => Console.Error.WriteLine(message);
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum DeviceType { Handheld, Desktop }
 
     public static class SystemInfo
     {
@@ -69,11 +69,11 @@ namespace UnityEngine
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
+        public static bool visible { get; set; }
     }
 }

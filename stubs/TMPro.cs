@@ -28,10 +28,9 @@ namespace TMPro
     {
         public class OptionData
         {
-            public OptionData(string text) { this.text = text; }
-            public string text { get; set; }
+            public OptionData(string text) { }
         }
-        public List<OptionData> options { get; set; } = new List<OptionData>();
+        public List<OptionData> options { get; } = new List<OptionData>();
         public int value { get; set; }
     }
 }
