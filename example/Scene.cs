@@ -190,12 +190,10 @@ public static class Scene
             make("Top", b);
         }
         // The stand-in's ball stays where it is dropped: the trigger reaches up to it.
-        GameObject balltrigger = at(make("BallTrigger", map, typeof(BallTrigger), typeof(SphereCollider)), 7, 9);
-        balltrigger.GetComponent<SphereCollider>().isTrigger = true;
-        balltrigger.GetComponent<SphereCollider>().radius = 3;
+        trigger_at(make("BallTrigger", map, typeof(BallTrigger)), 3, 7, 9);
         // Floor pads behind: a bounce pad, and a teleport that sets a player down in front of the start button.
-        pad_at(make("BouncePad", map, typeof(TrigBounce)), 7, 0);
-        pad_at(make("Teleport", map, typeof(Trigger)), 7, -4).GetComponent<Trigger>().JumpTo = at(make("JumpTo", map), 10.5f, 3);
+        trigger_at(make("BouncePad", map, typeof(TrigBounce)), 1, 7, 0);
+        trigger_at(make("Teleport", map, typeof(Trigger)), 1, 7, -4).GetComponent<Trigger>().JumpTo = at(make("JumpTo", map), 10.5f, 3);
         GameObject start = touch(at(make("StartButton", map, typeof(PushButton), typeof(doit_startgame)), 10.5f, 4.5f), 0.5f, 0);
         start.transform.position += Vector3.up;
         start.GetComponent<PushButton>().doitobject = start;
@@ -226,12 +224,14 @@ public static class Scene
     }
 
     /// <summary>
-    /// A floor pad: a trigger that a player's body (its CharacterController, at its feet) enters.
+    /// A trigger sphere on the ground, e.g. a floor pad that a player's body (its CharacterController, at its
+    /// feet) enters.
     /// </summary>
-    static GameObject pad_at(GameObject g, float x, float z)
+    static GameObject trigger_at(GameObject g, float radius, float x, float z)
     {
-        g.AddComponent<SphereCollider>().isTrigger = true;
-        g.GetComponent<SphereCollider>().radius = 1;
+        SphereCollider c = g.AddComponent<SphereCollider>();
+        c.isTrigger = true;
+        c.radius = radius;
         return at(g, x, z);
     }
 

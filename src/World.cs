@@ -1123,8 +1123,9 @@ public class World : MonoBehaviour {
         foreach( Aplayer p in my_players() )
         {
             int i = bypid.IndexOf( p );
-            World.Log( "pedestal: {0} pid {1} on pedestal {2} at {3}", p.username, p.pid, i, pedestal_pos( i ) );
-            p.setpos( pedestal_pos( i ) + Vector3.up );
+            Vector3 at = pedestal_pos( i );
+            World.Log( "pedestal: {0} pid {1} on pedestal {2} at {3}", p.username, p.pid, i, at );
+            p.setpos( at + Vector3.up );
         }
     }
 

@@ -14,11 +14,12 @@ using Conn = ServerTests.Conn;
 /// </summary>
 public class MenuTests
 {
-    // A fresh start with that name typed in, its client built for a server on port (the default port).
+    // A fresh start with that name typed in, its client built for a server on port, and the menu's servers
+    // started there (the default port).
     static Uistuff Named(string name, int port)
     {
         Fresh();
-        Network.DEFAULT_PORT = port;
+        Network.DEFAULT_PORT = TcpServer.DEFAULT_PORT = port;
         typeof(Network).GetField("Port", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, port);
         Uistuff ui = Object.FindObjectOfType<Uistuff>();
         ui.tinput.text = name;
@@ -145,55 +146,39 @@ public class MenuTests
     [Fact]
     public void PlayLocalRunsTheServerInTheClientWithNoPortAndTheMasterAddsRobots()
     {
-        int port = FreePort(), was = TcpServer.DEFAULT_PORT;
-        TcpServer.DEFAULT_PORT = port;
-        try
-        {
-            Uistuff ui = Named("alice", port);
-            ui.ui_play_local();
-            Assert.True(Until(() => World.get_pid() == 1));
-            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
-            // The lobby's 60 ticks, a tick a second: robots fill the game up to 4 just before the countdown.
-            for (int i = 0; i < 80 && World.playerlist.Count < 4; i++)
-                Frames(4, 0.25f);
-            Assert.True(World.is_master());
-            Assert.Equal(3, World.playerlist.Count(p => p.isrobot));
-        }
-        finally
-        {
-            TcpServer.DEFAULT_PORT = was;
-        }
+        int port = FreePort();
+        Uistuff ui = Named("alice", port);
+        ui.ui_play_local();
+        Assert.True(Until(() => World.get_pid() == 1));
+        Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
+        // The lobby's 60 ticks, a tick a second: robots fill the game up to 4 just before the countdown.
+        for (int i = 0; i < 80 && World.playerlist.Count < 4; i++)
+            Frames(4, 0.25f);
+        Assert.True(World.is_master());
+        Assert.Equal(3, World.playerlist.Count(p => p.isrobot));
     }
 
     [Fact]
     public void StartServerRunsAServerAnotherClientJoinsAndASecondPressSaysItRuns()
     {
-        int port = FreePort(), was = TcpServer.DEFAULT_PORT;
-        TcpServer.DEFAULT_PORT = port;
-        try
+        int port = FreePort();
+        Uistuff ui = Named("alice", port);
+        Assert.Matches("Big message: Server Started \\S+ " + port + "\n", Printed(() =>
         {
-            Uistuff ui = Named("alice", port);
-            Assert.Matches("Big message: Server Started \\S+ " + port + "\n", Printed(() =>
-            {
-                ui.ui_server();
-                Frames(2);
-            }));
-            // Its address shown may not be loopback: the server panel points us there.
-            Connect(ui);
-            Assert.True(Until(() => World.get_pid() == 1));
-            using (Conn bob = new Conn(port))
-            {
-                Assert.Equal("pid 2", bob.Say("player bob"));
-                Assert.Equal("lid 1", bob.Read());
-                Assert.StartsWith("ok total 2 lobby 2 ", bob.Say("ping"));
-            }
-            Assert.EndsWith("Server already running\n", Printed(() => ui.ui_server()));
-            World.net_close("test");
-        }
-        finally
+            ui.ui_server();
+            Frames(2);
+        }));
+        // Its address shown may not be loopback: the server panel points us there.
+        Connect(ui);
+        Assert.True(Until(() => World.get_pid() == 1));
+        using (Conn bob = new Conn(port))
         {
-            TcpServer.DEFAULT_PORT = was;
+            Assert.Equal("pid 2", bob.Say("player bob"));
+            Assert.Equal("lid 1", bob.Read());
+            Assert.StartsWith("ok total 2 lobby 2 ", bob.Say("ping"));
         }
+        Assert.EndsWith("Server already running\n", Printed(() => ui.ui_server()));
+        World.net_close("test");
     }
 
     [Fact]
