@@ -107,11 +107,36 @@ public class ServerTests
             Assert.Equal("ok total 1 lobby 1 speed 0 lid 1", a.Say("ping"));
             Assert.Equal("ok login: worked", a.Say("login"));
             Assert.Equal("ok join: FATAL ERROR", a.Say("join"));
-            // close only flags the client (the local loop ends on it); over TCP the client hangs up.
-            a.Send("close");
+            Assert.Equal("err lobby failed, lobby not found", a.Say("lobby"));
+            Assert.Equal("err lobby failed, lobby not found", a.Say("lobby seven"));
             a.Send("xyzzy 1");
             Assert.Equal("echo back", a.Say("echo"));
             Assert.Contains("We got garbage [xyzzy 1]", ReadLog(logfile));
+            // close ends the client: the server hangs up.
+            Assert.Null(a.Say("close"));
+        }
+    }
+
+    [Fact]
+    public void AClientMovingBetweenLobbiesWhileOthersSendAndPingDoesNotStopTheServer()
+    {
+        int port = Start(out _);
+        using (Conn a = new Conn(port), b = new Conn(port), c = new Conn(port)) {
+            Assert.Equal("ok lobby: joined something", b.Say("lobby 5"));
+            Assert.Equal("ok lobby: joined something", c.Say("lobby 5"));
+            // a goes to and fro between lobby 5 and lobby 6, then opens lobbies, while b sends in lobby 5 and pings.
+            Task mover = Task.Run(() => {
+                for (int i = 0; i < 2000; i++)
+                    a.Send("lobby " + (5 + i % 2));
+                for (int i = 0; i < 100000; i++)
+                    a.Send("newlobby");
+                for (string l = a.Say("echo"); l != "echo back"; l = a.Read()) { }
+            });
+            while (!mover.IsCompleted) {
+                b.Send("send x");
+                Assert.StartsWith("ok total 3 ", b.Say("ping"));
+            }
+            Assert.True(mover.Wait(30000));
         }
     }
 

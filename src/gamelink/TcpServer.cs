@@ -147,7 +147,7 @@ namespace gamelink
             }
         }
         float gettime() {
-            return DateTime.Now.DayOfYear * 60f * 60f * 24f + DateTime.Now.Hour * 60f * 60f + DateTime.Now.Minute * 60f;
+            return Environment.TickCount64 / 1000f;
         }
         public void report_user(string bodymsg) {
             if (bodymsg.Length > 0) {
@@ -231,7 +231,7 @@ namespace gamelink
             }
             total = total_users();
             Console.WriteLine("Total users={0}  active games={1} con/min={2:0.00} msg/sec={3} k/sec={4} lobby={5} msgsize={6}", 
-            total + lobbyn , numlobby, curspeed, curmsg/60, curk/60/1000, lobbyn, curk / (curn+ 1));
+            total , numlobby, curspeed, curmsg/60, curk/60/1000, lobbyn, curk / (curn+ 1));
             logfmt("{0},{1},{2},{3},{4},{5}", DateTime.Now.ToString(), total, numlobby, curspeed, curmsg/60, curk/60);
             curn = curmsg = curk = 0;
         }
@@ -293,14 +293,16 @@ namespace gamelink
             }
         }
         bool set_lobby(Client c, int id) {
-
+            lock (lobbies) {
             foreach (Lobby l in lobbies) {
                 logit(c, "Looking for right lobby id={0} lobbyid={1} pid={2}", id, l.lobbyid, l.pid); 
                 if (l.lobbyid == id) {
                     // assign right lobby
                     lock (c.lobby) {
-                        c.lid = id;
                         c.lobby.clientlist.Remove(c);
+                    }
+                    lock (l) {
+                        c.lid = id;
                         c.lobby = l;
                         c.lobby.clientlist.Add(c);
                         logit(c, "Assigned this client the the lobby in question..");
@@ -314,14 +316,19 @@ namespace gamelink
             Lobby ll = new Lobby(id);
             lobbies.Add(ll);
             c.lid = id;
-            c.lobby.clientlist.Remove(c);
+            lock (c.lobby) {
+                c.lobby.clientlist.Remove(c);
+            }
             c.lobby = ll;
-            c.lobby.clientlist.Add(c);
+            lock (ll) {
+                c.lobby.clientlist.Add(c);
+            }
             logit(c, "Assigned this client the the lobby in question and created it. {0}", id);
             foreach (Client cc in c.lobby.clientlist) {
                 logit(c, "Clients: {0}",  cc.username);
             }
             return true;
+            }
         }
         void process_cmd(Client c, String data) {
             c.lastmsg = gettime();
@@ -361,7 +368,7 @@ namespace gamelink
                 send_chan(c, String.Format("ok total {0} lobby {1} speed {2} lid {3}", total_users() , lobbycount, curspeed, lobby.lobbyid)) ;
             } else if (cmd == "player") {
                 int new_pid ;
-                lock (c) {
+                lock (lobbies) {
                     curspeed ++;
                     new_pid = ++current.pid; 
                 }
@@ -380,8 +387,8 @@ namespace gamelink
             } else if (cmd == "newlobby") {
                 new_lobby();
             } else if (cmd == "lobby") {
-                int newid = int.Parse(toks[1]);
-                if (set_lobby(c, newid)) {
+                int newid;
+                if (toks.Length > 1 && int.TryParse(toks[1], out newid) && set_lobby(c, newid)) {
                     send_chan(c, "ok lobby: joined something") ;
                 } else {
                     send_chan(c, "err lobby failed, lobby not found");
@@ -401,8 +408,10 @@ namespace gamelink
 
         }
         public void new_lobby() {
+            lock (lobbies) {
             current  =  new Lobby(lid++);
             lobbies.Add(current);
+            }
         }
         public void log(String str) {
             if (islocal || fs == null) { // islocal is shared: a local server (no log) sees it cleared by the next server
@@ -484,15 +493,15 @@ namespace gamelink
             // sets two streams
             tcpclient.NoDelay = true ;
             tcpclient.ReceiveTimeout = 30000 ;
-            StreamWriter sWriter = new StreamWriter(tcpclient.GetStream(), System.Text.Encoding.ASCII);
-            StreamReader sReader = new StreamReader(tcpclient.GetStream(), System.Text.Encoding.ASCII);
+            StreamWriter sWriter = new StreamWriter(tcpclient.GetStream(), new UTF8Encoding(false));
+            StreamReader sReader = new StreamReader(tcpclient.GetStream(), new UTF8Encoding(false));
             // you could use the NetworkStream to read and write, 
             // but there is no forcing flush, even when requested
 
             Boolean bClientConnected = true;
             String sData = null;
 
-            while (bClientConnected)
+            while (bClientConnected && !client.closenow)
             {
                 bool timedout = false;
                 try {
@@ -536,6 +545,7 @@ namespace gamelink
                 client.lobby.clientlist.Remove(client);
             }
             client.lobby = null;
+            tcpclient.Close();
         }
     }
 }
