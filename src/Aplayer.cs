@@ -431,6 +431,7 @@ public class Aplayer
       unactivate_shield();
       script.attach_shield(oname.ToString());
       myshield = item;
+      return;
     }
     activated = oname;
     activated_item = item;

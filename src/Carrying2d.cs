@@ -71,7 +71,8 @@ public class Carrying2d : MonoBehaviour
     Texture2D tex = Resources.Load<Texture2D>(path);
     if (tex == null)
       Debug.Log("Unable to load sword texture png " + path);
-    img.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.0f, 0.0f));
+    else
+      img.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.0f, 0.0f));
     G.transform.localScale = new Vector3(scale, scale, scale);
     Button button = G.GetComponent<Button>();
     // offset is a parameter of this call, so each button's listener keeps its own slot index.

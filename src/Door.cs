@@ -30,8 +30,10 @@ public class Door : MonoBehaviour
 
   public bool openclose(bool setstate, bool force)
   {
-    // The sound is chosen from the state before force is applied. It plays only if an open clip is
-    // set.
+    // Force presets the opposite state, so that the toggle ends at setstate.
+    if (force) 
+      isopen = !setstate;
+    // The sound follows the way the door turns. It plays only if an open clip is set.
     if (audio && dooropen)
     {
       if (!isopen)
@@ -39,9 +41,6 @@ public class Door : MonoBehaviour
       else
         audio.PlayOneShot(doorclose);
     }
-    // Force presets the opposite state, so that the toggle ends at setstate.
-    if (force) 
-      isopen = !setstate;
     if (isopen)
       World.Log("Closing the door");
     else

@@ -335,8 +335,8 @@ public class FirstPersonController : MonoBehaviour
 
         sword = Instantiate(mysword, new Vector3(0, 0, 0), Quaternion.identity);
         GameObject old;
-        rhand = me.transform.FindDeepChild("puxxerig:RightHand").gameObject;
-        old = me.transform.FindDeepChild("puxxerig:Spine1").gameObject;
+        rhand = me.transform.FindDeepChild("puxxerig:RightHand")?.gameObject;
+        old = me.transform.FindDeepChild("puxxerig:Spine1")?.gameObject;
         if (sname == "Jetpack") {
             rhand = old;
         }
@@ -344,6 +344,7 @@ public class FirstPersonController : MonoBehaviour
         if (rhand == null)
         {
             World.Warn("Player doesn't have a right hand!");
+            remove_sword();
             return;
         }
 
@@ -373,7 +374,12 @@ public class FirstPersonController : MonoBehaviour
         GameObject mysword;
         mysword = Resources.Load(string.Format("Prefabs/{0}", sname), typeof(GameObject)) as GameObject;
         shield = Instantiate(mysword, new Vector3(0, 0, 0), Quaternion.identity);
-        lhand = me.transform.FindDeepChild("puxxerig:LeftHand").gameObject;
+        lhand = me.transform.FindDeepChild("puxxerig:LeftHand")?.gameObject;
+        if (lhand == null)
+        {
+            remove_shield();
+            return;
+        }
         shield.transform.parent = lhand.transform;
         shield.transform.localPosition = new Vector3(0, 0.001096f, 0.00132f);
         shield.transform.localEulerAngles = new Vector3(-63, 72, -80);
@@ -2518,7 +2524,7 @@ public class FirstPersonController : MonoBehaviour
         {
             RMODE lastmode = curmode;
             curmode = (RMODE)UnityEngine.Random.Range(1,(int)RMODE.Last);
-            if (me.isrob && UnityEngine.Random.Range(1,2)==1 ) {
+            if (me.isrob && UnityEngine.Random.Range(1,3)==1 ) {
                 curmode=RMODE.Seek;     // turn into killer
             }
             if (ispanic)
@@ -2530,7 +2536,7 @@ public class FirstPersonController : MonoBehaviour
                     curmode=RMODE.Seek; // faster, more reckless
                 }
 
-                if (me.isrob && UnityEngine.Random.Range(1,2)==1 ) {
+                if (me.isrob && UnityEngine.Random.Range(1,3)==1 ) {
                         curmode=RMODE.Seek;     // turn into killer
                 }
             }
@@ -2640,7 +2646,7 @@ public class FirstPersonController : MonoBehaviour
 
         if (dist < 1)
         {
-            my.move.x = -1; // back off
+            my.move.y = -1; // back off
         }
     }
 
@@ -2675,7 +2681,7 @@ public class FirstPersonController : MonoBehaviour
 
         if (dist < 1)
         {
-            my.move.x = -1; // back off
+            my.move.y = -1; // back off
         }
     }
 

@@ -51,7 +51,7 @@ public class Myinput {
     }
 
     /// <summary>
-    /// run, rot and pressed are not copied, and they keep their defaults.
+    /// pressed is not copied, and it keeps its default.
     /// </summary>
     public Myinput(Myinput g) {
         look = g.look;
@@ -64,6 +64,7 @@ public class Myinput {
         pickup = g.pickup;
         block = g.block;
         rot = g.rot;
+        run = g.run;
         pid = g.pid;
         uid = g.uid;
         back = g.back;
@@ -78,6 +79,8 @@ public class Myinput {
         pickup = m.pickup;
         drop = m.drop;
         block = m.block;
+        rot = m.rot;
+        run = m.run;
         move = m.move;
         back = m.back;
         this.look = look;

@@ -36,12 +36,12 @@ public struct Mymove {
     string vectostring(Vector3 a) {
         // Two decimals keep lines short; values that round the same, such as 1.004 and 1.001,
         // become equal.
-        return string.Format("{{\"x\":{0:0.00},\"y\":{1:0.00},\"z\":{2:0.00}}}",
+        return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{{\"x\":{0:0.00},\"y\":{1:0.00},\"z\":{2:0.00}}}",
                     a.x, a.y, a.z);
     }
 
     string vectostring(Vector2 a) {
-        return string.Format("{{\"x\":{0:0.00},\"y\":{1:0.00}}}",
+        return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{{\"x\":{0:0.00},\"y\":{1:0.00}}}",
                     a.x, a.y);
     }
 

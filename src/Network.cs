@@ -85,12 +85,13 @@ public class Network : MonoBehaviour {
     }
 
     /// <summary>
-    /// Bytes from index "from" up to "to" are decoded, and the line is split at the first space
-    /// into a command and its argument. A line with no space is dropped.
+    /// Bytes from index "from" up to "to" are decoded, a carriage return at the end is dropped, and
+    /// the line is split at the first space into a command and its argument. A line with no space is
+    /// dropped.
     /// </summary>
     void process_line (byte[] inbf, int from, int to) {
         // process a message from the client
-        string line = System.Text.Encoding.UTF8.GetString(inbf, from, to - from);
+        string line = System.Text.Encoding.UTF8.GetString(inbf, from, to - from).TrimEnd('\r');
         int i = line.IndexOf(' ');
         if (i < 0) return;
         string cmd = line.Substring(0, i);
@@ -210,9 +211,7 @@ public class Network : MonoBehaviour {
         int from = 0;
         for (int k = 0; k < len; k++) {
             if (inbf[k] == 10) {
-                // "to" is k-1, so the byte just before the newline is cut off along with the
-                // newline.
-                process_line(inbf, from, k - 1);
+                process_line(inbf, from, k);
                 from = k + 1;
             }
         }
@@ -282,12 +281,12 @@ public class Network : MonoBehaviour {
             byte[] bytes2;
             lock (inque) {
                 // inque has the state from host
-                bytes2 = System.Text.Encoding.ASCII.GetBytes(inque);
+                bytes2 = System.Text.Encoding.UTF8.GetBytes(inque);
                 inque = "";
                 int from2 = 0;
                 for (int k = 0; k < bytes2.Length; k++) {
                     if (bytes2[k] == 10) {
-                        process_line(bytes2, from2, k - 1);
+                        process_line(bytes2, from2, k);
                         from2 = k + 1;
                     }
                 }
@@ -347,7 +346,7 @@ public class Network : MonoBehaviour {
             isopen = false;
             isopening = false;
             if (!World.get_islocal()) {
-                if (mySocket.Connected) {
+                if (mySocket != null) {
                     mySocket.Close();
                 }
             }
@@ -434,6 +433,9 @@ public class Network : MonoBehaviour {
             World.Warn("net: sk3 error: {0}", e.Message);
             // After a failure, reconnect attempts stop for 15 seconds.
             try_later = Time.time + 15;
+            if (mySocket != null) {
+                mySocket.Close();
+            }
             doclose("createsocket");
             isopen = false;
             isopening = false;

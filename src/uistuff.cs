@@ -1058,7 +1058,8 @@ public class Uistuff : MonoBehaviour
     public void ui_joystick_enable_off()
     {
         joyison = false;
-        joystick_attack.SetActive(true);
+        joystick_attack.SetActive(false);
+        joystick_look.SetActive(false);
         World.set_islook(joyison);
         World.Bigmsg("Joystick Disabled");
     }

@@ -98,6 +98,9 @@ public class ItemTests
         Keyboard.current.Type('3');
         Assert.Equal(0.6f, Me.shieldsize(), 3);
         Assert.Equal(0.21f, Me.hitsize(), 3);
+        // The shield goes on beside the sword: dropping the last sword then takes it out of the hand.
+        Keyboard.current.Type('@');
+        Assert.Equal((0.05f, 0.6f), (Me.hitsize(), Me.shieldsize()));
     }
 
     [Fact]

@@ -90,7 +90,7 @@ public class MenuTests
         ui.ui_joystick_toggle();
         Assert.True(World.islook);
         ui.ui_joystick_toggle();
-        Assert.False(World.islook);
+        Assert.False(World.islook || ui.joystick_look.activeSelf || ui.joystick_attack.activeSelf);
         GameObject touch = ui.joystick_look.transform.parent.gameObject;
         ui.ui_touch();
         ui.ui_play();

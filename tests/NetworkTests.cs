@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using TMPro;
@@ -92,8 +93,12 @@ public class NetworkTests
     public void MovesMasksAndKeepalivesReachTheirPlayerAndAnUnknownOneMakesUsAskWho()
     {
         Aplayer p = with_bob();
-        Recv("sendmv " + new Mymove(new Vector3(3, 0, 0), Vector3.zero, Vector2.zero, 2, "u2").ToJson(),
-            "sendin " + new Mymask { mask = 16, pid = 2, uid = "u2" }.ToJson());
+        // bob's client writes its move where a decimal comma is the custom.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        string move = new Mymove(new Vector3(3, 0, 0), Vector3.zero, Vector2.zero, 2, "u2").ToJson();
+        CultureInfo.CurrentCulture = culture;
+        Recv("sendmv " + move, "sendin " + new Mymask { mask = 16, pid = 2, uid = "u2" }.ToJson());
         Frames(12);
         Assert.True(p.get_pos().x > 2.5f);
         Assert.True(p.blocking);
@@ -138,12 +143,26 @@ public class NetworkTests
         Assert.Single(msgs.Split('\n'), l => l.Contains("hello there"));
         Assert.Contains("second", msgs);
         Assert.DoesNotContain("hel\n", msgs);
+        // Lines ended with "\n" alone, an empty one among them; in the game run here, the same from the local server.
+        Feed("sendmsg fourth\n\nsendmsg fifth\n");
+        World.set_islocal(true);
+        World.net.sendbf("sendmsg sixth\n\n");
+        Frames(1);
+        World.set_islocal(false);
+        Assert.EndsWith("fourth\nfifth\nsixth", text("Messages"));
 
         Sent();
         Recv("sendnew {bad", "sendmsg third");
         Assert.Contains("net: data packet ({bad)", World.log_get());
         Assert.Contains("third", text("Messages"));
         Assert.StartsWith("crash net:", Sent());
+    }
+
+    [Fact]
+    public void ALoginRecordKeepsItsDataThroughJson()
+    {
+        hitme2.Login l = hitme2.Login.FromJson(new hitme2.Login("alice", "t1", new[] { 3, 2, 50, 7, 2100 }, true, "ok", "h").ToJson());
+        Assert.Equal(("alice", "t1", 3, 2, 50, 7, 2100, true, "ok", "h"), (l.user, l.token, l.played, l.wins, l.gold, l.kills, l.mmr, l.isok, l.info, l.host));
     }
 
     [Fact]

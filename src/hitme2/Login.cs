@@ -5,17 +5,17 @@ namespace hitme2
 {
     public class Login
     {
-        public string user { get; set; }
-        public string token { get; set; }
-        public string info { get; set; }
-        public int played { get; set; }
-        public int wins { get; set; }
-        public int gold { get; set; }
-        public int kills { get; set; }
-        public int mmr { get; set; }
-        public int rank { get; set; }
-        public bool isok { get; set; }
-        public string host { get; set; }
+        public string user;
+        public string token;
+        public string info;
+        public int played;
+        public int wins;
+        public int gold;
+        public int kills;
+        public int mmr;
+        public int rank;
+        public bool isok;
+        public string host;
 
         /// <summary>
         /// Defaults give an empty record: strings are non-null, counters are zero, isok is false
