@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -20,8 +18,13 @@ public class UploadTest
         int port = FreePort();
         string dir = Directory.CreateTempSubdirectory("uploads").FullName;
         MethodInfo main = Assembly.Load("upload").EntryPoint;
+        // Once it listens, as its first line says (a connection made while its listener starts can crash it).
+        StringWriter text = new StringWriter();
+        TextWriter console = System.Console.Out, said = TextWriter.Synchronized(text);
+        System.Console.SetOut(said);
         new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), dir } })) { IsBackground = true }.Start();
-        new ServerTests.Conn(port).Dispose(); // once it listens
+        Assert.True(SpinWait.SpinUntil(() => { lock (said) return text.ToString().Contains("upload: listening"); }, 10000));
+        System.Console.SetOut(console);
 
         File.Delete(World.getlogfile());
         Fresh();
