@@ -334,11 +334,11 @@ public class FirstPersonController : MonoBehaviour
         }
 
         sword = Instantiate(mysword, new Vector3(0, 0, 0), Quaternion.identity);
-        GameObject old;
+        GameObject spine;
         rhand = me.transform.FindDeepChild("puxxerig:RightHand")?.gameObject;
-        old = me.transform.FindDeepChild("puxxerig:Spine1")?.gameObject;
+        spine = me.transform.FindDeepChild("puxxerig:Spine1")?.gameObject;
         if (sname == "Jetpack") {
-            rhand = old;
+            rhand = spine;
         }
 
         if (rhand == null)
@@ -371,9 +371,9 @@ public class FirstPersonController : MonoBehaviour
         remove_shield();
         GameObject me = gameObject;
 
-        GameObject mysword;
-        mysword = Resources.Load(string.Format("Prefabs/{0}", sname), typeof(GameObject)) as GameObject;
-        shield = Instantiate(mysword, new Vector3(0, 0, 0), Quaternion.identity);
+        GameObject myshield;
+        myshield = Resources.Load(string.Format("Prefabs/{0}", sname), typeof(GameObject)) as GameObject;
+        shield = Instantiate(myshield, new Vector3(0, 0, 0), Quaternion.identity);
         lhand = me.transform.FindDeepChild("puxxerig:LeftHand")?.gameObject;
         if (lhand == null)
         {
@@ -579,7 +579,7 @@ public class FirstPersonController : MonoBehaviour
             {
                 if (inlist.Count > 0)
                 {
-                    my = inlist[0]; // canonical name
+                    my = inlist[0];
                     inlist.RemoveAt(0);
                 }
 
@@ -600,8 +600,7 @@ public class FirstPersonController : MonoBehaviour
                 Vector3 a = ulookat.transform.forward;
                 a.y = user_pitch;
                 a.x = user_rot;
-                Myinput m2 = new Myinput(a, my, me.pid, me.uid);
-                input_sendit(m2);
+                input_sendit(new Myinput(a, my, me.pid, me.uid));
                 send_changed();
             }
 
@@ -854,7 +853,7 @@ public class FirstPersonController : MonoBehaviour
 
     public void hilight()
     {
-        float sidemove=SWORDLENGTH; // hilight to sword length
+        float reach=SWORDLENGTH; // hilight to sword length
         if (IsPlayer2)
         {
             return;
@@ -865,7 +864,7 @@ public class FirstPersonController : MonoBehaviour
 
         headtop.y += headheight;
         Vector3 fwd = ulookat.transform.forward; // sword direction
-        fwd *= sidemove;
+        fwd *= reach;
 
         if (myray(out hit))
 
@@ -951,8 +950,8 @@ public class FirstPersonController : MonoBehaviour
         {
             return false;
         }
-        SkinnedMeshRenderer sr=((Component)m).gameObject.GetComponent<SkinnedMeshRenderer>();
-        if ((bool)sr)
+        SkinnedMeshRenderer sr=m.gameObject.GetComponent<SkinnedMeshRenderer>();
+        if (sr)
         {
             return true;
         }
@@ -1061,7 +1060,7 @@ public class FirstPersonController : MonoBehaviour
 
     void sched_action(Transform t2, string whence)
     {
-        if ((action_time) != 0 && (action_time) < Time.time)
+        if (action_time != 0 && action_time < Time.time)
         {
             if (action_transform == t2)
             {
@@ -1203,25 +1202,24 @@ public class FirstPersonController : MonoBehaviour
 
     void GroundedCheck()
     {
-        bool all_itsme=Grounded;
+        bool was_grounded=Grounded;
         // set sphere position, with offset
         Vector3 spherePosition;
 
         spherePosition = new Vector3(transform.position.x, transform.position.y + (GroundedRadius / 2), transform.position.z);
-        GameObject go3;
-        go3=transform.Find("groundball").gameObject;
-        go3.transform.position = spherePosition;
-        bool lg = Physics.CheckSphere(spherePosition, GroundedRadius, GroundLayers,
+        GameObject groundball;
+        groundball=transform.Find("groundball").gameObject;
+        groundball.transform.position = spherePosition;
+        Grounded = Physics.CheckSphere(spherePosition, GroundedRadius, GroundLayers,
             QueryTriggerInteraction.Ignore);
-        Grounded = lg;
 
         if (!runmode)
         {
-            all_itsme=!Grounded;
+            was_grounded=!Grounded;
             runmode=true;
         }
 
-        if (Grounded && !all_itsme)
+        if (Grounded && !was_grounded)
         {
             isfrogging=false;
             isjetting=false;
@@ -1229,7 +1227,7 @@ public class FirstPersonController : MonoBehaviour
 
         if (!IsPlayer2)
         {
-            if (Grounded && !all_itsme)
+            if (Grounded && !was_grounded)
             {
                 // crash
                 Vector3 vv = get_velocity();
@@ -1249,7 +1247,7 @@ public class FirstPersonController : MonoBehaviour
             anim = GetComponentInChildren<Animator>();
         }
 
-        if (all_itsme!=Grounded && (bool)anim) {
+        if (was_grounded!=Grounded && anim) {
             anim.SetBool("OnGround", Grounded);
         }
 
@@ -1364,8 +1362,7 @@ public class FirstPersonController : MonoBehaviour
             float dt = Time.deltaTime * 30;
             float scale = 1;
             user_pitch += m.y * RotationSpeed * scale * dt;
-            float mult = m.x * RotationSpeed * scale * dt;
-            user_rot += mult;
+            user_rot += m.x * RotationSpeed * scale * dt;
         }
 
         applyrot();
@@ -1404,9 +1401,7 @@ public class FirstPersonController : MonoBehaviour
     Vector3 seeklook;
     float seekuntil = 0;
     Vector3 lastdir;
-    private Quaternion
-
-        mysworddir;
+    private Quaternion mysworddir;
 
     LineRenderer line;
     LineRenderer line2;
@@ -1415,13 +1410,11 @@ public class FirstPersonController : MonoBehaviour
     Transform ctrig;
     Transform ctrig2;
 
-    Transform child = null;
+    Transform capsule = null;
     StylizedWater2.WaterObject curwater;
     Quaternion qdirwas=Quaternion.identity;
 
-    Quaternion
-
-        lookdir;
+    Quaternion lookdir;
 
     Vector3 bodytarget;
     bool isfrogging = false;
@@ -1525,7 +1518,7 @@ public class FirstPersonController : MonoBehaviour
         if (wasflame != isflame)
         {
             wasflame = isflame;
-            child.FindDeepChild("JetFlame").gameObject.SetActive(isflame);
+            capsule.FindDeepChild("JetFlame").gameObject.SetActive(isflame);
         }
     }
     void docorrections() {
@@ -1648,11 +1641,11 @@ public class FirstPersonController : MonoBehaviour
                 turnwalk=false;
             }
             if (turnwalk) {
-                Vector3 speedx=turnto-transform.position;
-                if (speedx.magnitude > 1) {
+                Vector3 totarget=turnto-transform.position;
+                if (totarget.magnitude > 1) {
 
-                    speedx=speedx.normalized;
-                    move=speedx;
+                    totarget=totarget.normalized;
+                    move=totarget;
                     _speed=MoveSpeed;
                 }
                 else {
@@ -1828,13 +1821,13 @@ public class FirstPersonController : MonoBehaviour
             headaim=transform.FindDeepChild("HeadAim");
         }
 
-        if (child==null)
+        if (capsule==null)
         {
-            child=transform.Find("Capsule");
+            capsule=transform.Find("Capsule");
         }
         float diffmove=0;
         Quaternion rot;
-        float cy=child.transform.rotation.eulerAngles.y;
+        float cy=capsule.transform.rotation.eulerAngles.y;
         if (cy < -180) {
             cy += 360;
         }
@@ -1963,8 +1956,7 @@ public class FirstPersonController : MonoBehaviour
         }
         else
         {
-            float rmove=my.move.x;
-            dobody(uright * rmove + uforward * my.move.y, 0.15f,isflame);
+            dobody(uright * my.move.x + uforward * my.move.y, 0.15f,isflame);
         }
     }
 
@@ -2043,7 +2035,7 @@ public class FirstPersonController : MonoBehaviour
             there.y = 0;
         }
 
-        move_add = there / (10);
+        move_add = there / 10;
         move_steps = 10;
     }
 
@@ -2065,7 +2057,7 @@ public class FirstPersonController : MonoBehaviour
             there.y = 0;
         }
 
-        move_add = there / (10);
+        move_add = there / 10;
         move_steps = 10;
     }
 
@@ -2172,7 +2164,7 @@ public class FirstPersonController : MonoBehaviour
     public void dohit(float hitamount, Vector3 hitdir, Vector3 hitpoint)
     {
         hitdir = hitdir.normalized * 0.6f;
-        hitdir.y = Mathf.Sqrt((-1.4f) * Gravity);
+        hitdir.y = Mathf.Sqrt(-1.4f * Gravity);
         addforce(hitdir, 1);
         me.add_stats_hitme();
         bloodspurt(hitpoint);
@@ -2214,10 +2206,10 @@ public class FirstPersonController : MonoBehaviour
         }
         RaycastHit hit;
         float camera_dist = 20;
-        Transform here = _mainCamera.transform;
+        Transform cam = _mainCamera.transform;
         Ray ray = thecamera.ScreenPointToRay(at);
-        Vector3 from = ray.direction;
-        if (Physics.Raycast(here.position, from, out hit, camera_dist))
+        Vector3 dir = ray.direction;
+        if (Physics.Raycast(cam.position, dir, out hit, camera_dist))
         {
             Vector3 diff = hit.point - transform.position;
             if (diff.magnitude > SWORDLENGTH+2)
@@ -2231,7 +2223,7 @@ public class FirstPersonController : MonoBehaviour
                 Vector3 hitpoint = Vector3.zero;
                 if (hit.transform.parent)
                 {
-                    hitpoint = here.position + from*hit.distance - hit.transform.parent.transform.position;
+                    hitpoint = cam.position + dir*hit.distance - hit.transform.parent.transform.position;
                 }
 
                 bool ispickup = true;
@@ -2266,7 +2258,7 @@ public class FirstPersonController : MonoBehaviour
 
                 if (ispickup)
                 {
-                    Clips c = World.hit(me, tt, from, hitpoint, ispickup, 0);
+                    Clips c = World.hit(me, tt, dir, hitpoint, ispickup, 0);
                     play_sound(c);
                 }
             }
@@ -2324,23 +2316,23 @@ public class FirstPersonController : MonoBehaviour
     /// <returns>if true, returns what we hit, else missed</returns>
     public bool myray(out RaycastHit hit)
     {
-        float sidemove=SWORDLENGTH; // hilight to sword length
+        float reach=SWORDLENGTH; // hilight to sword length
         LayerMask mask = touchmask;
         Vector3 headtop;
         headtop = transform.position;
         headtop.y += headheight;
         Vector3 fwd = mysworddir*Vector3.forward;
         headtop += fwd*0.1f;
-        fwd = fwd * sidemove; // sword length and direction
-        bool didhit = Physics.Raycast(headtop, fwd, out hit, sidemove, mask);
+        fwd = fwd * reach; // sword length and direction
+        bool didhit = Physics.Raycast(headtop, fwd, out hit, reach, mask);
         if (!didhit)
         {
-            fwd = mysworddir*Quaternion.Euler(new Vector3(0, 10, 0)) * Vector3.forward*sidemove;
-            didhit = Physics.Raycast(headtop, fwd, out hit, sidemove, mask);
+            fwd = mysworddir*Quaternion.Euler(new Vector3(0, 10, 0)) * Vector3.forward*reach;
+            didhit = Physics.Raycast(headtop, fwd, out hit, reach, mask);
             if (!didhit)
             {
-                fwd = mysworddir*Quaternion.Euler(new Vector3(0, -10, 0)) * Vector3.forward*sidemove;
-                didhit = Physics.Raycast(headtop, fwd, out hit, sidemove, mask);
+                fwd = mysworddir*Quaternion.Euler(new Vector3(0, -10, 0)) * Vector3.forward*reach;
+                didhit = Physics.Raycast(headtop, fwd, out hit, reach, mask);
             }
         }
 
@@ -2348,8 +2340,8 @@ public class FirstPersonController : MonoBehaviour
         { // short ray from look direction
             fwd=lookdir*Vector3.forward;
             headtop += fwd*0.1f;
-            fwd = fwd * sidemove; // sword length and direction
-            didhit = Physics.Raycast(headtop, fwd, out hit, sidemove, mask);
+            fwd = fwd * reach; // sword length and direction
+            didhit = Physics.Raycast(headtop, fwd, out hit, reach, mask);
         }
 
         return didhit;
@@ -2358,7 +2350,7 @@ public class FirstPersonController : MonoBehaviour
     public void SwingSword(Transform methis, bool ispickup)
     {
         RaycastHit hit;
-        float sidemove=SWORDLENGTH; // hilight to sword length
+        float reach=SWORDLENGTH; // hilight to sword length
 
         dohints();
         if (!isrobot)
@@ -2380,7 +2372,7 @@ public class FirstPersonController : MonoBehaviour
         Vector3 headtop = transform.position;
         headtop.y += headheight;
         Vector3 fwd = ulookat.transform.forward;
-        fwd = fwd * sidemove;
+        fwd = fwd * reach;
         if (myray(out hit))
 
         {
@@ -2633,8 +2625,7 @@ public class FirstPersonController : MonoBehaviour
         diff.y = 0;
         diff.Normalize();
         Quaternion rot2 = Quaternion.LookRotation(diff, Vector3.up);
-        float user_rot2 = rot2.eulerAngles.y;
-        robot_setrot (user_rot2,"seekinjured");
+        robot_setrot (rot2.eulerAngles.y,"seekinjured");
         user_pitch = 0;
         if (dist < 3)
         {
@@ -2666,8 +2657,7 @@ public class FirstPersonController : MonoBehaviour
         // Find the Angle between the directional vector and the z axis.
         diff.Normalize();
         Quaternion rot2 = Quaternion.LookRotation(diff, Vector3.up);
-        float user_rot2 = rot2.eulerAngles.y;
-        robot_setrot (user_rot2,"seekplayer");
+        robot_setrot (rot2.eulerAngles.y,"seekplayer");
         user_pitch = 0;
         if (dist < 3)
         {
@@ -2757,8 +2747,7 @@ public class FirstPersonController : MonoBehaviour
         // Find the Angle between the directional vector and the z axis.
         diff.Normalize();
         Quaternion rot2 = Quaternion.LookRotation(diff, Vector3.up);
-        float user_rot2 = rot2.eulerAngles.y;
-        robot_setrot (user_rot2,"seekchest");
+        robot_setrot (rot2.eulerAngles.y,"seekchest");
         if (dist < 2)
         {
             my.move.x = 0;
