@@ -571,9 +571,8 @@ public class Mode
             World.popup_continue();
         }
         
-        int m = (int)GameMode.Continue;
-        mmode = (GameMode)m;
-        gmode = (GameMode) m;
+        mmode = GameMode.Continue;
+        gmode = GameMode.Continue;
         ismaster = false;
     }
 
@@ -630,9 +629,8 @@ public class Mode
             World.Log("User pressed continue, so join next game");
             World.close_continue();
             World.game_restart(); // joins a new game, next lobby will handle it
-            int m = (int)GameMode.Lobby;
-            mmode = (GameMode)m;
-            gmode = (GameMode) m;
+            mmode = GameMode.Lobby;
+            gmode = GameMode.Lobby;
             ismaster = false;
             mcounter = LOBBY_TIME;
             return;

@@ -47,8 +47,8 @@ public class Uistuff : MonoBehaviour
     private GameObject killmsg;
     private GameObject crosshair;
     private GameObject touchtest;
-    private bool[] m = new bool[3];
-    private int[] d = new int[3];
+    private bool[] my_vote = new bool[3];
+    private int[] vote_delta = new int[3];
     private int[] total_votes = new int[3];
 
     public GameObject votepanel;
@@ -132,8 +132,7 @@ public class Uistuff : MonoBehaviour
         ui_notice("Test notice");
 
         bigmsg.SetActive(false);
-        int defaultindex = -1;
-        defaultindex = 5;   
+        int defaultindex = 5;
 
 
             // This local shadows the static field quality; the stored value -1 means auto tune, so
@@ -278,7 +277,7 @@ public class Uistuff : MonoBehaviour
 
     public void kill_myself()
     {
-        World.get_me().dohit(10, Vector3.up, Vector3.right, World.get_pid(), 0); ;;
+        World.get_me().dohit(10, Vector3.up, Vector3.right, World.get_pid(), 0);
 
         do_restart = Time.time + 1;
     }
@@ -762,8 +761,8 @@ public class Uistuff : MonoBehaviour
     {
         // Fresh arrays clear this client's own vote as well as the totals, then the labels redraw
         // as zeros.
-        m = new bool[3];
-        d = new int[3];
+        my_vote = new bool[3];
+        vote_delta = new int[3];
         total_votes = new int[3];
         getvotes(0, 0, 0);
     }
@@ -777,7 +776,7 @@ public class Uistuff : MonoBehaviour
         {
             for (int i = 0; i < 3; i++)
             {
-                m[i] = false;
+                my_vote[i] = false;
                 total_votes[i] = 0;
             }
 
@@ -845,22 +844,22 @@ public class Uistuff : MonoBehaviour
     /// </summary>
     private void dovote(int n)
     {
-        if (m[n])
+        if (my_vote[n])
         {
             return;
         }
         for (int i = 0; i < 3; i++)
         {
-            d[i] = 0;
-            if (m[i])
+            vote_delta[i] = 0;
+            if (my_vote[i])
             {
-                d[i] = -1;
+                vote_delta[i] = -1;
             }
-            m[i] = false;
+            my_vote[i] = false;
         }
-        d[n] = 1;
-        World.net_sendvote(d[0], d[1], d[2]);
-        m[n] = true;
+        vote_delta[n] = 1;
+        World.net_sendvote(vote_delta[0], vote_delta[1], vote_delta[2]);
+        my_vote[n] = true;
     }
 
     public void getvotes(int m1, int m2, int m3)
