@@ -16,7 +16,7 @@ public struct NewPlayer {
     public float winrate;
     public float hitrate;
     /// <summary>
-    /// Matchmaking rating; the comment above gives 2000 as the novice level.
+    /// Matchmaking rating.
     /// </summary>
     public int mmr;      // 2000 is a novice
     public bool isrobot; // is this a bot
@@ -79,8 +79,8 @@ public struct Addmmr {
     public int hispid;
     public int mmr;
     public int nalive;
-    public static Addmmr FromJson(string xx) {
-        return JsonUtility.FromJson<Addmmr>(xx);
+    public static Addmmr FromJson(string jsonString) {
+        return JsonUtility.FromJson<Addmmr>(jsonString);
     }
     public string ToJson() {
         return JsonUtility.ToJson(this);
@@ -102,8 +102,8 @@ public struct Nhit {
     public float amount;
     public Vector3 hitdir;
     public Vector3 hitpnt;
-    public static Nhit FromJson(string xx) {
-        return JsonUtility.FromJson<Nhit>(xx);
+    public static Nhit FromJson(string jsonString) {
+        return JsonUtility.FromJson<Nhit>(jsonString);
     }
 
     public string ToJson() {

@@ -277,7 +277,7 @@ public class Network : MonoBehaviour {
         // In local mode no socket is used; lines come from inque and are handled the same way.
         if (World.get_islocal()) {
             // running locally (not on server)
-            // inque contains the messages, written by Emitsmessage locally
+            // inque contains the messages, written by sendbf locally
             byte[] bytes2;
             lock (inque) {
                 // inque has the state from host
@@ -457,14 +457,13 @@ public class Network : MonoBehaviour {
             IPAddress ipad = IPAddress.Parse(host);
             lmySocket.Connect(ipad, Port);
             NetworkStream ns = lmySocket.GetStream();
-            string pingx = "ping test\n";
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(pingx);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes("ping test\n");
             ns.Write(bytes, 0, bytes.Length);
             byte[] buff = new byte[256];
-            int ns2 = ns.Read(buff, 0, buff.Length);
-            var st1 = System.Text.Encoding.ASCII.GetString(buff, 0, ns2);
+            int nread = ns.Read(buff, 0, buff.Length);
+            var reply = System.Text.Encoding.ASCII.GetString(buff, 0, nread);
             lmySocket.Close();
-            return st1;
+            return reply;
         }
         catch (Exception ee) {
             World.Warn("Socket error: {0}", ee.Message);
