@@ -464,11 +464,11 @@ public class World : MonoBehaviour {
     }
 
     /// <summary>
-    /// me swings at (or picks up) t; returns the clip to play.
+    /// hitter swings at (or picks up) t; returns the clip to play.
     /// </summary>
-    public static Clips hit( Aplayer me, Transform t, Vector3 dir, Vector3 hitpoint, bool ispickup, float amount )
+    public static Clips hit( Aplayer hitter, Transform t, Vector3 dir, Vector3 hitpoint, bool ispickup, float amount )
     {
-        World.Log( "hit: {0} at {1} pickup={2} amount={3}", me.username, t.name, ispickup, amount );
+        World.Log( "hit: {0} at {1} pickup={2} amount={3}", hitter.username, t.name, ispickup, amount );
         Chest chest = t.GetComponentInParent<Chest>();
         Door door = t.GetComponentInParent<Door>();
         Switch sw = t.GetComponentInParent<Switch>();
@@ -504,25 +504,25 @@ public class World : MonoBehaviour {
         Anitem a = find_float( t.gameObject );
         if( a != null && ispickup )
         {
-            send_cmd( "sendpick", new DoPickup( a, me.pid ).ToJson(), true );
+            send_cmd( "sendpick", new DoPickup( a, hitter.pid ).ToJson(), true );
             return Clips.Pickup;
         }
 
         Aplayer him = find_player( t );
-        if( him != null && him != me && !him.isghost && !ispickup )
+        if( him != null && him != hitter && !him.isghost && !ispickup )
         {
-            if( me.activated == Oname.Medkit )
+            if( hitter.activated == Oname.Medkit )
             {
-                me.use_gas( amount );
+                hitter.use_gas( amount );
                 amount = -amount;
             }
             else if( him.blocking )
                 amount -= amount * him.shieldsize();
             bool kills = amount > 0 && him.get_health() > 0 && him.get_health() <= amount;
-            send_cmd( "sendhit", new Nhit( amount, dir, hitpoint, him.uid, me.pid, me.isrobot ? 0 : store_mmr ).ToJson(), true );
-            me.add_stats_hithim();
+            send_cmd( "sendhit", new Nhit( amount, dir, hitpoint, him.uid, hitter.pid, hitter.isrobot ? 0 : store_mmr ).ToJson(), true );
+            hitter.add_stats_hithim();
             if( kills )
-                me.add_stats_killed();
+                hitter.add_stats_killed();
             return Clips.Hit;
         }
 

@@ -54,17 +54,17 @@ namespace StarterAssets
 			starterAssetsInputs.JumpInput(virtualJumpState);
 		}
 
-		public void VirtualPickupInput(bool virtualJumpState)
+		public void VirtualPickupInput(bool virtualPickupState)
 		{
-			starterAssetsInputs.PickupInput(virtualJumpState);
+			starterAssetsInputs.PickupInput(virtualPickupState);
 		}
-		public void VirtualAttackInput(bool virtualJumpState)
+		public void VirtualAttackInput(bool virtualAttackState)
 		{
-			starterAssetsInputs.AttackInput(virtualJumpState);
+			starterAssetsInputs.AttackInput(virtualAttackState);
 		}
-		public void VirtualBack(bool virtualJumpState)
+		public void VirtualBack(bool virtualBackState)
 		{
-			starterAssetsInputs.BackInput(virtualJumpState);
+			starterAssetsInputs.BackInput(virtualBackState);
 		}
 		public void VirtualSprintInput(bool virtualSprintState)
 		{

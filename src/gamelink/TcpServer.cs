@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
-using System.Text ;
 using System.Collections.Generic;
 using System.Threading;
 using System.Text;
@@ -29,9 +28,9 @@ namespace gamelink
         public int total_users() {
             int total = 0;
             lock (lobbies) {
-            foreach (Lobby xx in lobbies) {
-            lock (xx) {
-                total += xx.clientlist.Count;
+            foreach (Lobby lobby in lobbies) {
+            lock (lobby) {
+                total += lobby.clientlist.Count;
             }
             }
             }
@@ -40,9 +39,9 @@ namespace gamelink
         public int total_others() {
             int total = 0;
             lock (lobbies) {
-                foreach (Lobby xx in lobbies) {
-                    lock (xx) {
-                        foreach (Client cc in xx.clientlist) {
+                foreach (Lobby lobby in lobbies) {
+                    lock (lobby) {
+                        foreach (Client cc in lobby.clientlist) {
                             string addy = "";
                             if (cc.tcp != null) {
                                 addy = "" + ((IPEndPoint)cc.tcp.Client.RemoteEndPoint).Address;
@@ -131,18 +130,18 @@ namespace gamelink
             List<Lobby> toprune = new List<Lobby>();
             int total = 0;
             lock (lobbies) {
-                foreach (Lobby xx in lobbies) {
-                    if (xx != current) {
-                    lock (xx) {
-                    if (xx.clientlist.Count == 0) {
-                        toprune.Add(xx);
+                foreach (Lobby lobby in lobbies) {
+                    if (lobby != current) {
+                    lock (lobby) {
+                    if (lobby.clientlist.Count == 0) {
+                        toprune.Add(lobby);
                     }
-                    total += xx.clientlist.Count ;
+                    total += lobby.clientlist.Count ;
                     }
                     }
                 }
-                foreach (Lobby xx in toprune) {
-                    lobbies.Remove(xx);
+                foreach (Lobby lobby in toprune) {
+                    lobbies.Remove(lobby);
                 }
             }
         }
@@ -164,32 +163,32 @@ namespace gamelink
             last_report = gettime() + 3*60*60;
             Console.WriteLine("Sending email {0} {1}", last_report , gettime()); 
             try {
-                SmtpClient sout = new SmtpClient("localhost");
-                sout.UseDefaultCredentials =  false ;
+                SmtpClient smtp = new SmtpClient("localhost");
+                smtp.UseDefaultCredentials =  false ;
                 System.Net.NetworkCredential credentials ;
                 credentials = new System.Net.NetworkCredential("SMTP_USER", "SMTP_PASSWORD");
-                sout.Credentials = credentials;
+                smtp.Credentials = credentials;
                 MailAddress fromaddress = new MailAddress("server@mail.example", "Game Server") ;
                 MailAddress toaddress = new MailAddress("admin@mail.example", "Server Admin") ;
-                MailMessage jj =  new MailMessage(fromaddress, toaddress) ;
-                jj.Subject =  "User connected to gamelink" ;
+                MailMessage mail =  new MailMessage(fromaddress, toaddress) ;
+                mail.Subject =  "User connected to gamelink" ;
                 if (bodymsg.Length > 0) {
-                    jj.Subject =  "ekr crash report" ;
+                    mail.Subject =  "ekr crash report" ;
                     last_crash = gettime() + 5*60;
                 }
-                jj.SubjectEncoding =  System.Text.Encoding.UTF8 ;
-                string ss = "";
+                mail.SubjectEncoding =  System.Text.Encoding.UTF8 ;
+                string summary = "";
                 lock (lobbies) {
-                    foreach (Lobby xx in lobbies) {
-                        lock (xx) {
-                            ss = ss + String.Format("Game {0} Users {1}<br>\n", xx.lobbyid, xx.clientlist.Count);
+                    foreach (Lobby lobby in lobbies) {
+                        lock (lobby) {
+                            summary = summary + String.Format("Game {0} Users {1}<br>\n", lobby.lobbyid, lobby.clientlist.Count);
                         }
                     }
                 }
-                jj.Body = ss + WebUtility.HtmlEncode(bodymsg);
-                jj.BodyEncoding = System.Text.Encoding.UTF8 ;
-                jj.IsBodyHtml =  true ;
-                sout.Send(jj);
+                mail.Body = summary + WebUtility.HtmlEncode(bodymsg);
+                mail.BodyEncoding = System.Text.Encoding.UTF8 ;
+                mail.IsBodyHtml =  true ;
+                smtp.Send(mail);
 
             } catch (SmtpException se) {
                 logfmt("Could not send email {0}", se.Message);
@@ -211,7 +210,7 @@ namespace gamelink
         public void minute_tasks() {
             int numlobby = 0;
             prune_lobbies();
-            int lobbyn = 0;;
+            int lobbyn = 0;
             int total = total_others();
             Console.WriteLine("Total others {0} was {1} ", total, last_tot);
             int diff = total ;
@@ -220,9 +219,9 @@ namespace gamelink
                 numlobby = lobbies.Count;
             }
             lock (lobbies) {
-                foreach (Lobby xx in lobbies) {
-                    lock (xx) {
-                        Console.WriteLine("Game {0} Users {1}", xx.lobbyid, xx.clientlist.Count); 
+                foreach (Lobby lobby in lobbies) {
+                    lock (lobby) {
+                        Console.WriteLine("Game {0} Users {1}", lobby.lobbyid, lobby.clientlist.Count); 
                     }
                 }
             }
@@ -453,9 +452,9 @@ namespace gamelink
                 Thread.Sleep(10);
             }
             int indx = inque.IndexOfAny("\r\n".ToCharArray());
-            string aa = inque.Substring(0, indx) ;
+            string line = inque.Substring(0, indx) ;
             inque = inque.Substring(indx + 1) ;
-            return aa;
+            return line;
         }
         public void HandleClientLocal(object obj)
         {

@@ -12,9 +12,9 @@ namespace gamelink
         /// <summary>
         /// Only the lobby id is set; pid starts at zero and the client list starts empty.
         /// </summary>
-        public Lobby(int x)
+        public Lobby(int id)
         {
-            lobbyid = x;
+            lobbyid = id;
         }
     }
     class Client

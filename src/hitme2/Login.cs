@@ -51,11 +51,11 @@ namespace hitme2
         {
             this.user = user;
             this.token = token;
-            this.played = counters[0];
-            this.wins = counters[1];
-            this.gold = counters[2];
-            this.kills = counters[3];
-            this.mmr = counters[4];
+            this.played = counters[(int)Counter.Played];
+            this.wins = counters[(int)Counter.Wins];
+            this.gold = counters[(int)Counter.Gold];
+            this.kills = counters[(int)Counter.Kills];
+            this.mmr = counters[(int)Counter.Mmr];
             this.rank = rank;
             this.isok = isok;
             this.info = info;
