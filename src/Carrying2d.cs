@@ -36,10 +36,10 @@ public class Carrying2d : MonoBehaviour
 
   private T GetChildComponentByName<T>(string name) where T : Component
   {
-    foreach (T componentsInChild in GetComponentsInChildren<T>(true))
+    foreach (T component in GetComponentsInChildren<T>(true))
     {
-      if (componentsInChild.gameObject.name == name)
-        return componentsInChild;
+      if (component.gameObject.name == name)
+        return component;
     }
     return default(T);
   }

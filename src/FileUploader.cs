@@ -15,14 +15,14 @@ public class FileUploader
         string url = string.Format("http://{0}/api/FileUpload/upload", UnityEngine.PlayerPrefs.GetString("loghost", "auth.logupload.example"));
         await UploadFile(url, data);
     }
-    private byte[] lastmb(byte[] xin)
+    private byte[] lastmb(byte[] bytes)
     {
         // Keeps at most the last 100000 bytes; shorter input is returned as the same array, not a
         // copy. For 250000 bytes, copying starts at offset 150000.
         int mb = 100000;
-        if (xin.Length < mb) { return xin; }
+        if (bytes.Length < mb) { return bytes; }
         byte[] ret = new byte[mb];
-        System.Array.Copy(xin, xin.Length - ret.Length, ret, 0, ret.Length);
+        System.Array.Copy(bytes, bytes.Length - ret.Length, ret, 0, ret.Length);
         return ret;
     }  
  private async System.Threading.Tasks.Task UploadFile(string url, string data)
@@ -30,10 +30,10 @@ public class FileUploader
       
         try
         {
-            HttpClientHandler httpermit = new HttpClientHandler();
-            httpermit.CheckCertificateRevocationList = false;
-            httpermit.ClientCertificateOptions = ClientCertificateOption.Automatic;
-            using (HttpClient client = new HttpClient(httpermit))
+            HttpClientHandler handler = new HttpClientHandler();
+            handler.CheckCertificateRevocationList = false;
+            handler.ClientCertificateOptions = ClientCertificateOption.Automatic;
+            using (HttpClient client = new HttpClient(handler))
             {
                 using (var formData = new MultipartFormDataContent())
                 {

@@ -28,27 +28,27 @@ public class Hidefar : MonoBehaviour
         int quality = Uistuff.get_quality();
         // Hide distance falls with the quality level: 500 at 3 or above, 200 at 2, 120 at 1 and 80
         // below 1.
-        float x = 500;
+        float hidedist = 500;
         if (quality < 3)
         {
-            x = 200;
+            hidedist = 200;
         }
 
         if (quality < 2)
         {
-            x = 120;
+            hidedist = 120;
         }
 
         if (quality < 1)
         {
-            x = 80;
+            hidedist = 80;
         }
 
         // Adding the object's own diameter keeps large objects visible longer, e.g. quality 1 with
         // diameter 40 hides beyond 160.
-        x += diameter;
+        hidedist += diameter;
 
-        if (d > x)
+        if (d > hidedist)
         {
             // Children are toggled only when the state flips, so other scripts' SetActive calls
             // are not overridden every check.

@@ -31,7 +31,7 @@ public class PushButton : MonoBehaviour {
     /// </summary>
     public bool onoff(bool setstate, bool force) {
         // setstate = desired state for force
-        // otherwise we just toggle it and return true
+        // otherwise we just toggle it
         if (force) {
             // Inverted here because the line after this one flips it again.
             ison = !setstate;

@@ -12,8 +12,8 @@ public class Sounds : MonoBehaviour {
     void Start() {
     }
 
-    public void init (AudioSource xx) {
-        src = xx;
+    public void init (AudioSource source) {
+        src = source;
     }
     private Clips que = Clips.None;
     // Update is called once per frame

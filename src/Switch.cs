@@ -37,7 +37,7 @@ public class Switch : MonoBehaviour {
     /// PushButton.
     /// </summary>
     public bool onoff(bool setstate, bool force) {
-        // indicate whether switch was actually pressed
+        // returns the new state
         // received rpc switch message
         if (force) {
             ison = !setstate;
