@@ -152,9 +152,9 @@ public static class Scene
         capsule.layer = 3;
         capsule.GetComponent<SphereCollider>().center = new Vector3(0, 1, 0);
         make("JetFlame", capsule).SetActive(false);
-        GameObject spine = make("puxxerig:Spine1", make("thebody", p));
-        make("puxxerig:RightHand", spine);
-        make("puxxerig:LeftHand", spine);
+        GameObject spine = make("mixamorig:Spine1", make("thebody", p));
+        make("mixamorig:RightHand", spine);
+        make("mixamorig:LeftHand", spine);
         make("HeadAim", spine);
     }
 

@@ -335,8 +335,8 @@ public class FirstPersonController : MonoBehaviour
 
         sword = Instantiate(mysword, new Vector3(0, 0, 0), Quaternion.identity);
         GameObject spine;
-        rhand = me.transform.FindDeepChild("puxxerig:RightHand")?.gameObject;
-        spine = me.transform.FindDeepChild("puxxerig:Spine1")?.gameObject;
+        rhand = me.transform.FindDeepChild("mixamorig:RightHand")?.gameObject;
+        spine = me.transform.FindDeepChild("mixamorig:Spine1")?.gameObject;
         if (sname == "Jetpack") {
             rhand = spine;
         }
@@ -374,7 +374,7 @@ public class FirstPersonController : MonoBehaviour
         GameObject myshield;
         myshield = Resources.Load(string.Format("Prefabs/{0}", sname), typeof(GameObject)) as GameObject;
         shield = Instantiate(myshield, new Vector3(0, 0, 0), Quaternion.identity);
-        lhand = me.transform.FindDeepChild("puxxerig:LeftHand")?.gameObject;
+        lhand = me.transform.FindDeepChild("mixamorig:LeftHand")?.gameObject;
         if (lhand == null)
         {
             remove_shield();
